@@ -20,6 +20,8 @@ namespace Galsabex.Payments.Core.Serial
         private const int RESETDEV = 7;
         private const int SETBREAK = 8;
         private const int CLRBREAK = 9;
+        private const uint MS_CTS_ON = 0x0010;
+        private const uint MS_DSR_ON = 0x0020;
 
         //-------------------------------------------------------------
         #region Win32 API Declarations

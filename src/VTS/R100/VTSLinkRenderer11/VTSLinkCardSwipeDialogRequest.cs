@@ -1,9 +1,6 @@
 using System;
 using System.Xml;
-using Galsabex.Payments.Core.Tools;
-using Galsabex.Payments.Core.VTSLink;
 using Galsabex.Payments.Core.DeviceIndependent;
-using Galsabex.Payments.Core.VTSLink.VTSLinkMessageParser;
 using Galsabex.Payments.VTS.R100.POSTypes;
 
 namespace Galsabex.Payments.VTS.R100.VTSLinkRenderer11 {

@@ -1,10 +1,7 @@
 using System;
 using System.Xml;
 using System.Collections;
-using Galsabex.Payments.Core.Tools;
-using Galsabex.Payments.Core.VTSLink;
 using Galsabex.Payments.Core.DeviceIndependent;
-using Galsabex.Payments.Core.VTSLink.VTSLinkMessageParser;
 using Galsabex.Payments.VTS.R100.POSTypes;
 using VTSEnum = Galsabex.Payments.Core.DeviceIndependent.Enum;
 

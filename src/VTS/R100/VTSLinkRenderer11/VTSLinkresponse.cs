@@ -82,13 +82,13 @@ namespace Galsabex.Payments.VTS.R100.VTSLinkRenderer11
 		public override string ToXml()
 		{
 			string response = "<start-session>";
-			// An enum concatenates as its member name. For example, ResultCode.SUCCESS writes
-			// SUCCESS, which is the text FromXml hands to Enum.Parse.
+			// An enum concatenates as its member name. For example, ResultCode.OK writes
+			// OK, which is the text FromXml hands to Enum.Parse.
 			response += "<result-code>" + resultCode_ + "</result-code>";
 
-			// Text is written only for non-success results, so a ResultText set on a SUCCESS
+			// Text is written only for non-success results, so a ResultText set on an OK
 			// response is not sent.
-			if(resultText_ != null && resultCode_ != ResultCode.SUCCESS) 
+			if(resultText_ != null && resultCode_ != ResultCode.OK) 
 			{
 				// Only free text goes through NormaliseXML. The enum name does not.
 				response += "<result-text>" + NormaliseXML(resultText_) + "</result-text>";

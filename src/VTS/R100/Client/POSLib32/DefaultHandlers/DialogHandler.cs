@@ -3,7 +3,6 @@ using System.Threading;
 using System.Windows.Forms;
 using Galsabex.Payments.Core;
 using Galsabex.Payments.Core.Logging;
-using Galsabex.Payments.VTS.R100.POSLog;
 using Galsabex.Payments.VTS.R100.POSTypes;
 using Galsabex.Payments.VTS.R100.Client.POSLibCommon;
 using Galsabex.Payments.VTS.R100.Client.POSLib32.Forms.Management;

@@ -1,7 +1,6 @@
 using System;
 using Galsabex.Payments.Core.Logging;
 using Galsabex.Payments.VTS.R100.POSTypes;
-using Galsabex.Payments.VTS.R100.POSLog;
 using Galsabex.Payments.VTS.R100.Client.POSLibCommon;
 
 namespace Galsabex.Payments.VTS.R100.Client.POSLib32.DefaultHandlers

@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using Galsabex.Payments.VTS.R100.Common;
 using Galsabex.Payments.Core.Logging;
 using Galsabex.Payments.VTS.R100.POSTypes;
-using Galsabex.Payments.VTS.R100.Controller;
 
 namespace Galsabex.Payments.VTS.R100.Client.POSLib32.Forms.Standard
 {
