@@ -6,6 +6,11 @@ cd "$(dirname "$0")"
 dotnet build tests -c Release -nologo -v q
 packages=$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')
 export MONO_IOMAP=all LANG=C
+# The printing tests need CUPS with its PDF printer; a cupsd started here is stopped at the end.
+if command -v cupsd > /dev/null; then
+	[ "$(LC_ALL=C lpstat -r 2>/dev/null)" = "scheduler is running" ] || trap 'stubs/cups/cups.sh stop' EXIT
+	stubs/cups/cups.sh start
+fi
 log=$(mktemp)
 set +e
 xvfb-run -a mono "$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" \
