@@ -2,8 +2,9 @@
 // "win32_printer.DeviceId='<name>'" PrinterStatus, the "SELECT * FROM Win32_PrintJob" queue with
 // each job's Document name, and deleting a job. It answers from the local CUPS server through
 // libcups (printer-state, the active jobs and their job-name, cupsCancelJob).
+// Mono's PrintDocument does not pass its DocumentName on to CUPS (its jobs are all "Untitled"), so
+// a job of WindowsPrinter is never found here by its name.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
@@ -81,14 +82,12 @@ namespace System.Management
 		{
 			jobPrinter_ = printer;
 			jobId_ = jobId;
-			Properties.Add( "Name", printer + ", " + jobId );
-			Properties.Add( "JobId", (uint)jobId );
 			Properties.Add( "Document", document );
 		}
 
 		/// <summary>
-		/// Reads the printer the path names from CUPS: DeviceID, Name and PrinterStatus (CUPS idle 3
-		/// and processing 4 are Idle 3 and Printing 4; stopped 5 is Stopped Printing 6).
+		/// Reads the PrinterStatus of the printer the path names from CUPS: printer-state idle 3 and
+		/// processing 4 are Idle 3 and Printing 4, stopped 5 is Stopped Printing 6.
 		/// </summary>
 		public void Get()
 		{
@@ -100,8 +99,6 @@ namespace System.Management
 			string name = Regex.Replace( match.Groups[ 1 ].Value, @"\\(.)", "$1" );
 
 			int state = Cups.GetPrinterState( name );
-			Properties.Add( "DeviceID", name );
-			Properties.Add( "Name", name );
 			Properties.Add( "PrinterStatus", (ushort)( state == 3 || state == 4 ? state : state == 5 ? 6 : 2 ) );
 		}
 
@@ -139,7 +136,7 @@ namespace System.Management
 	}
 
 	/// <summary>The objects a query returned.</summary>
-	public class ManagementObjectCollection : IEnumerable, IDisposable
+	public class ManagementObjectCollection
 	{
 		private readonly List<ManagementObject> objects_;
 
@@ -160,18 +157,8 @@ namespace System.Management
 			return new ManagementObjectEnumerator( objects_.GetEnumerator() );
 		}
 
-		IEnumerator IEnumerable.GetEnumerator()
-		{
-			return GetEnumerator();
-		}
-
-		/// <summary>Nothing is held.</summary>
-		public void Dispose()
-		{
-		}
-
 		/// <summary>Walks a query's objects.</summary>
-		public class ManagementObjectEnumerator : IEnumerator, IDisposable
+		public class ManagementObjectEnumerator : IDisposable
 		{
 			private List<ManagementObject>.Enumerator enumerator_;
 
@@ -186,20 +173,10 @@ namespace System.Management
 				get { return enumerator_.Current; }
 			}
 
-			object IEnumerator.Current
-			{
-				get { return Current; }
-			}
-
 			/// <summary>Moves to the next object.</summary>
 			public bool MoveNext()
 			{
 				return enumerator_.MoveNext();
-			}
-
-			void IEnumerator.Reset()
-			{
-				throw new NotSupportedException();
 			}
 
 			/// <summary>Nothing is held.</summary>
