@@ -1,0 +1,221 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Galsabex.Payments.Core;
+using Galsabex.Payments.Core.Logging;
+using Xunit;
+
+namespace Galsabex.Payments.Tests.Logging
+{
+	// Appenders are registered process-wide, so these tests run one at a time.
+	[Collection("Logging")]
+	public class LoggingTests
+	{
+		[Fact]
+		public void ConsoleAndFileAppendersWriteBothLoggers()
+		{
+			string dir = NewDir();
+			StringWriter console = new StringWriter();
+			TextWriter oldOut = Console.Out;
+			ConsoleAppender consoleAppender = new ConsoleAppender();
+			FileAppender fileAppender = new FileAppender(dir, "app");
+			Console.SetOut(console);
+			consoleAppender.Open();
+			fileAppender.Open();
+			try
+			{
+				Logger logger = new Logger("Tests.Logger");
+				SimpleLogger simple = new SimpleLogger("Tests.Simple", EventType.Audit);
+				foreach (EventLevel level in Enum.GetValues(typeof(EventLevel)))
+				{
+					logger.Log(level, "logger {0}", level);
+					simple.Log(level, "simple {0}", level);
+				}
+			}
+			finally
+			{
+				consoleAppender.Close();
+				fileAppender.Close();
+				Console.SetOut(oldOut);
+			}
+
+			string file = File.ReadAllText(Path.Combine(dir, "app_" + DateTime.Now.ToString("yyyy-MM-dd") + ".txt"));
+			string sender = string.Format(", {0}, ({1}:{2}), ", Dns.GetHostName(), Process.GetCurrentProcess().Id, Thread.CurrentThread.ManagedThreadId);
+			foreach (string text in new string[] { console.ToString(), file })
+			{
+				foreach (EventLevel level in Enum.GetValues(typeof(EventLevel)))
+				{
+					Assert.Contains(sender + "Operation, " + level + ", Tests.Logger, logger " + level + Environment.NewLine, text);
+					Assert.Contains("Audit, " + level + ", Tests.Simple, simple " + level + Environment.NewLine, text);
+				}
+			}
+		}
+
+		[Fact]
+		public void FileAppenderRollsOverDailyAndPurgesOldFiles()
+		{
+			string dir = NewDir();
+			FileAppender appender = new FileAppender(dir, "roll", 3);
+			DateTime today = DateTime.Now.Date;
+			foreach (int days in new int[] { -5, -3, -2 })
+			{
+				File.WriteAllText(appender.LogFilePath(today.AddDays(days)), "old");
+			}
+			appender.Open();
+			try
+			{
+				Logger logger = new Logger("Tests.Roll");
+				logger.LogInfo("today");
+				Assert.False(File.Exists(appender.LogFilePath(today.AddDays(-5))));
+				Assert.False(File.Exists(appender.LogFilePath(today.AddDays(-3))));
+				Assert.True(File.Exists(appender.LogFilePath(today.AddDays(-2))));
+
+				appender.CurrentTime = DateTime.Now.AddDays(1);
+				logger.LogInfo("tomorrow");
+				Assert.False(File.Exists(appender.LogFilePath(today.AddDays(-2))));
+			}
+			finally
+			{
+				appender.Close();
+			}
+			Assert.Contains("Tests.Roll, today", File.ReadAllText(appender.LogFilePath(today)));
+			Assert.Contains("Tests.Roll, tomorrow", File.ReadAllText(appender.LogFilePath(today.AddDays(1))));
+		}
+
+		[Fact]
+		public void SocketLoggerWritesEachClientToItsOwnFile()
+		{
+			string dir = NewDir();
+			int port = FreePort();
+			SocketLogger server = new SocketLogger(dir, port);
+			server.Open();
+			string config = Path.Combine(dir, "appender.xml");
+			File.WriteAllText(config, "<socketappender><host>127.0.0.1</host><port>" + port + "</port><filename>lane2</filename></socketappender>");
+			SocketAppender first = new SocketAppender("lane1", "127.0.0.1", port);
+			SocketAppender second = new SocketAppender(config);
+			first.Open();
+			second.Open();
+			try
+			{
+				Thread a = new Thread(() => { Logger logger = new Logger("Tests.SenderA"); for (int i = 0; i < 20; i++) logger.LogInfo("A{0}", i); });
+				Thread b = new Thread(() => { SimpleLogger logger = new SimpleLogger("Tests.SenderB"); for (int i = 0; i < 20; i++) logger.LogInfo("B{0}", i); });
+				a.Start();
+				b.Start();
+				a.Join();
+				b.Join();
+
+				string sender = string.Format(", {0}, ({1}:", Dns.GetHostName(), Process.GetCurrentProcess().Id);
+				foreach (string name in new string[] { "lane1", "lane2" })
+				{
+					string path = Path.Combine(dir, name + "_127.0.0.1_" + DateTime.Now.ToString("yyyy-MM-dd") + ".txt");
+					string[] lines = WaitForLines(path, "A19", "B19");
+					Assert.Equal(Enumerable.Range(0, 20).Select(i => "Tests.SenderA, A" + i), Messages(lines, "Tests.SenderA"));
+					Assert.Equal(Enumerable.Range(0, 20).Select(i => "Tests.SenderB, B" + i), Messages(lines, "Tests.SenderB"));
+					Assert.All(lines.Where(l => l.Contains("Tests.SenderA")), l => Assert.Contains(sender, l));
+				}
+				Assert.Equal(2, server.Active);
+				Assert.True(Math.Abs((server.CurrentTime - DateTime.Now).TotalMinutes) < 1);
+			}
+			finally
+			{
+				first.Close();
+				second.Close();
+				server.Close();
+			}
+		}
+
+		[Fact]
+		public void EventMessageFramesAreCheckedAndBadOnesDropTheConnection()
+		{
+			Assert.Equal(9, EventMessage.BodyLength(Header("SA10", 9)));
+			Assert.Equal(32768, EventMessage.BodyLength(Header("SA10", 32768)));
+			Assert.Equal(-1, EventMessage.BodyLength(Header("SA11", 100)));
+			Assert.Equal(-1, EventMessage.BodyLength(Header("SA10", 8)));
+			Assert.Equal(-1, EventMessage.BodyLength(Header("SA10", 32769)));
+
+			string dir = NewDir();
+			int port = FreePort();
+			SocketLogger server = new SocketLogger(dir, port);
+			server.Open();
+			try
+			{
+				byte[] good = EventMessage.MakeRawMsg("raw", new SimpleEvent(DateTime.Now, EventType.Operation, EventLevel.Info, "Tests.Raw", "x").ToBytes().Bytes);
+				byte[][] frames = new byte[][] {
+					Header("SA11", 100).Bytes,
+					Header("SA10", 40000).Bytes,
+					EventMessage.MakeRawMsg("raw", new byte[] { 1 }),   // too short to hold an event
+					good.Take(good.Length - 5).ToArray(),               // the client closes mid-frame
+				};
+				foreach (byte[] frame in frames)
+				{
+					using (TcpClient client = new TcpClient("127.0.0.1", port))
+					{
+						client.ReceiveTimeout = 10000;
+						Console.Error.WriteLine("frame " + frame.Length);
+						client.GetStream().Write(frame, 0, frame.Length);
+						client.Client.Shutdown(SocketShutdown.Send);
+						Assert.Equal(0, client.GetStream().Read(new byte[1], 0, 1));
+					}
+				}
+				for (int i = 0; i < 100 && server.Active > 0; i++)
+				{
+					Thread.Sleep(100);
+				}
+				Assert.Equal(0, server.Active);
+			}
+			finally
+			{
+				server.Close();
+			}
+		}
+
+		static ByteArray Header(string signature, int length)
+		{
+			byte[] header = new byte[EventMessage.HeaderLength];
+			Encoding.ASCII.GetBytes(signature, 0, 4, header, 0);
+			EventMessage.PutInt(header, 4, length);
+			return new ByteArray(header, false);
+		}
+
+		static string[] Messages(string[] lines, string source)
+		{
+			return lines.Where(l => l.Contains(source)).Select(l => l.Substring(l.IndexOf(source))).ToArray();
+		}
+
+		static string[] WaitForLines(string path, params string[] last)
+		{
+			string text = "";
+			for (int i = 0; i < 100 && !last.All(text.Contains); i++)
+			{
+				Thread.Sleep(100);
+				if (File.Exists(path))
+				{
+					using (StreamReader reader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+					{
+						text = reader.ReadToEnd();
+					}
+				}
+			}
+			return text.Split(new string[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
+		}
+
+		static int FreePort()
+		{
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+			return port;
+		}
+
+		static string NewDir()
+		{
+			return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "logging-" + Guid.NewGuid().ToString("N"))).FullName;
+		}
+	}
+}
