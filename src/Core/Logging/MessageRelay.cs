@@ -379,7 +379,7 @@ namespace Galsabex.Payments.Core.Logging
 						else {
 							try {
 								// Continue receiving the rest of the buffer
-								socket_.BeginRead(targetRxBufferSize_ - currentRxBufferSize_);
+								socket_.BeginRead(targetRxBufferSize_ - currentRxBufferSize_, readCompleteHandler_);
 							}
 							catch (Exception exc) {
 								logger_.LogDebug("{0} RxData.BeginRead exception - '{1}'", id_, exc.Message);
