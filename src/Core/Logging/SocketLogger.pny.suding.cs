@@ -376,7 +376,7 @@ namespace Galsabex.Payments.Core.Logging
 				DateTime current = DateTime.Now;
 				lock(activeLoggers_.SyncRoot)
 				{
-					IEnumerator e = activeLoggers_.GetEnumerator();
+					IEnumerator e = activeLoggers_.Values.GetEnumerator();
 					// Takes the time from whichever logger the enumeration returns first; with no
 					// loggers, the local clock is used.
 					if (e.MoveNext())
