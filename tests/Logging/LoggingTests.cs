@@ -130,7 +130,7 @@ namespace Galsabex.Payments.Tests.Logging
 		}
 
 		[Fact]
-		public void EventMessageFramesAreCheckedAndBadOnesDropTheConnection()
+		public void SocketLoggerKeepsQuietClientsAndDropsBadFrames()
 		{
 			Assert.Equal(9, EventMessage.BodyLength(Header("SA10", 9)));
 			Assert.Equal(32768, EventMessage.BodyLength(Header("SA10", 32768)));
@@ -144,6 +144,14 @@ namespace Galsabex.Payments.Tests.Logging
 			server.Open();
 			try
 			{
+				// Connections that have sent nothing yet have no file name; neither drops the other.
+				using (TcpClient quiet1 = new TcpClient("127.0.0.1", port))
+				using (TcpClient quiet2 = new TcpClient("127.0.0.1", port))
+				{
+					WaitFor(() => server.Active == 2);
+					Assert.Equal(2, server.Active);
+				}
+
 				byte[] good = EventMessage.MakeRawMsg("raw", new SimpleEvent(DateTime.Now, EventType.Operation, EventLevel.Info, "Tests.Raw", "x").ToBytes().Bytes);
 				byte[][] frames = new byte[][] {
 					Header("SA11", 100).Bytes,
@@ -156,16 +164,12 @@ namespace Galsabex.Payments.Tests.Logging
 					using (TcpClient client = new TcpClient("127.0.0.1", port))
 					{
 						client.ReceiveTimeout = 10000;
-						Console.Error.WriteLine("frame " + frame.Length);
 						client.GetStream().Write(frame, 0, frame.Length);
 						client.Client.Shutdown(SocketShutdown.Send);
 						Assert.Equal(0, client.GetStream().Read(new byte[1], 0, 1));
 					}
 				}
-				for (int i = 0; i < 100 && server.Active > 0; i++)
-				{
-					Thread.Sleep(100);
-				}
+				WaitFor(() => server.Active == 0);
 				Assert.Equal(0, server.Active);
 			}
 			finally
@@ -190,9 +194,8 @@ namespace Galsabex.Payments.Tests.Logging
 		static string[] WaitForLines(string path, params string[] last)
 		{
 			string text = "";
-			for (int i = 0; i < 100 && !last.All(text.Contains); i++)
+			WaitFor(() =>
 			{
-				Thread.Sleep(100);
 				if (File.Exists(path))
 				{
 					using (StreamReader reader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
@@ -200,8 +203,17 @@ namespace Galsabex.Payments.Tests.Logging
 						text = reader.ReadToEnd();
 					}
 				}
-			}
+				return last.All(text.Contains);
+			});
 			return text.Split(new string[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
+		}
+
+		static void WaitFor(Func<bool> condition)
+		{
+			for (int i = 0; i < 100 && !condition(); i++)
+			{
+				Thread.Sleep(100);
+			}
 		}
 
 		static int FreePort()

@@ -422,8 +422,8 @@ namespace Galsabex.Payments.Core.Logging
 				foreach( ServerSocketLogger logger in activeLoggers_.Values)
 				{
 					// Loggers writing the same expanded file name are dropped too, so two
-					// connections never hold the same file open.
-					if ( (logger == loggerToDrop) || (String.Compare(fullName, logger.ExpandedLogName) == 0 ) )
+					// connections never hold the same file open; a logger with no name yet matches none.
+					if ( (logger == loggerToDrop) || (fullName.Length > 0 && String.Compare(fullName, logger.ExpandedLogName) == 0 ) )
 						loggersToDrop.Add(logger);
 				}
 			}
