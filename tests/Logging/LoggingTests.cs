@@ -159,13 +159,16 @@ namespace Galsabex.Payments.Tests.Logging
 					EventMessage.MakeRawMsg("raw", new byte[] { 1 }),   // too short to hold an event
 					good.Take(good.Length - 5).ToArray(),               // the client closes mid-frame
 				};
-				foreach (byte[] frame in frames)
+				for (int i = 0; i < frames.Length; i++)
 				{
 					using (TcpClient client = new TcpClient("127.0.0.1", port))
 					{
 						client.ReceiveTimeout = 10000;
-						client.GetStream().Write(frame, 0, frame.Length);
-						client.Client.Shutdown(SocketShutdown.Send);
+						client.GetStream().Write(frames[i], 0, frames[i].Length);
+						if (i == frames.Length - 1)
+						{
+							client.Client.Shutdown(SocketShutdown.Send);
+						}
 						Assert.Equal(0, client.GetStream().Read(new byte[1], 0, 1));
 					}
 				}
