@@ -3,6 +3,7 @@ using System.Collections;
 using System.Drawing;
 using System.Windows.Forms;
 using Galsabex.Payments.VTS.R100.POSTypes;
+using Galsabex.Payments.VTS.R100.Client.POSLib32.Forms.Management;
 
 namespace Galsabex.Payments.VTS.R100.Client.POSLib32.Forms.Standard
 {
@@ -13,20 +14,16 @@ namespace Galsabex.Payments.VTS.R100.Client.POSLib32.Forms.Standard
 	/// </summary>
 	internal class ButtonControl : ContentControl
 	{
-		public const string CancelCode = "#CANCEL";
-
-		/// <summary>
-		/// The result of a form that closed with no button clicked: DialogManager closes it when
-		/// its time runs out.
-		/// </summary>
-		public const string TimeoutCode = "#TIMEOUT";
-
 		private const int Spacing = 6;
 
 		private Form parent_;
 		private ArrayList buttons_ = new ArrayList();
 		private Button ok_ = null;
-		private string resultCode_ = TimeoutCode;
+		/// <summary>
+		/// A form that closes with no button clicked has been closed by DialogManager when its
+		/// time ran out (a cancel is reported as "#ABORTED" by DialogHandler whatever this holds).
+		/// </summary>
+		private string resultCode_ = DialogManager.TimeoutCode;
 
 		public ButtonControl(POSDialog dialog, Form parent, Font font)
 		{
@@ -45,7 +42,7 @@ namespace Galsabex.Payments.VTS.R100.Client.POSLib32.Forms.Standard
 			{
 				ok_ = AddButton("OK", "#OK");
 				parent_.AcceptButton = ok_;
-				parent_.CancelButton = AddButton("Cancel", CancelCode);
+				parent_.CancelButton = AddButton("Cancel", DialogManager.CancelCode);
 			}
 
 			Height = (buttons_.Count > 0) ? ((Button)buttons_[0]).Height : 0;

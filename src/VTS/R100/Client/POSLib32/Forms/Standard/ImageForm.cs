@@ -48,14 +48,14 @@ namespace Galsabex.Payments.VTS.R100.Client.POSLib32.Forms.Standard
 			// 
 			// publicImageList_
 			// 
-			this.publicImageList_.ImageStream = ((System.Windows.Forms.ImageListStreamer)(resources.GetObject("publicImageList_.ImageStream")));
+			this.publicImageList_.Images.AddStrip((System.Drawing.Image)(resources.GetObject("publicImageList_.Strip")));
 			this.publicImageList_.TransparentColor = System.Drawing.Color.Transparent;
 			this.publicImageList_.Images.SetKeyName(0, "");
 			this.publicImageList_.Images.SetKeyName(1, "");
 			// 
 			// publicIconList_
 			// 
-			this.publicIconList_.ImageStream = ((System.Windows.Forms.ImageListStreamer)(resources.GetObject("publicIconList_.ImageStream")));
+			this.publicIconList_.Images.AddStrip((System.Drawing.Image)(resources.GetObject("publicIconList_.Strip")));
 			this.publicIconList_.TransparentColor = System.Drawing.Color.Transparent;
 			this.publicIconList_.Images.SetKeyName(0, "");
 			this.publicIconList_.Images.SetKeyName(1, "");
