@@ -113,11 +113,14 @@ namespace Galsabex.Payments.VTS.R100.Client.POSLib32.Forms.Management
 		}
 
 		/// <summary>
-		/// Scale, add the logo, position, then show the form modally.
+		/// Add the keypad in touchscreen mode, scale, add the logo, position, then show the form
+		/// modally.
 		/// </summary>
 		/// <returns>The form's DialogResult; Cancel without showing it when disabled.</returns>
 		public static DialogResult ExecuteForm(Form form)
 		{
+			if (useTouchscreen_)
+				AddKeyPad(form);
 			ScaleForm(form);
 			AddLogo(form);
 			PositionForm(form);
@@ -274,6 +277,96 @@ namespace Galsabex.Payments.VTS.R100.Client.POSLib32.Forms.Management
 		#endregion
 
 		#region Private Members
+
+		/// <summary>
+		/// Put a keypad under the contents of a form that has text entry; its keys type into the
+		/// text box that last had the focus.
+		/// </summary>
+		private static void AddKeyPad(Form form)
+		{
+			TextController controller = new TextController();
+			if (!controller.Watch(form))
+				return;
+
+			KeyPadControl keyPad = new KeyPadControl(controller, form, false);
+			keyPad.Location = new Point((form.ClientSize.Width - keyPad.Width) / 2, form.ClientSize.Height);
+			form.ClientSize = new Size(form.ClientSize.Width, keyPad.Bottom + 10);
+			form.Controls.Add(keyPad);
+		}
+
+		/// <summary>
+		/// Types the keypad's keys into the text box that last had the focus.
+		/// </summary>
+		private class TextController : ITextController
+		{
+			private TextBox current_;
+
+			/// <summary>
+			/// Follow the focus of every text box in the control; false when there is none.
+			/// </summary>
+			public bool Watch(Control control)
+			{
+				bool found = false;
+				foreach (Control child in control.Controls)
+				{
+					TextBox box = child as TextBox;
+					if (box != null)
+					{
+						if (current_ == null)
+							current_ = box;
+						box.GotFocus += new EventHandler(OnGotFocus);
+						found = true;
+					}
+					found = Watch(child) || found;
+				}
+				return found;
+			}
+
+			/// <summary>
+			/// Replaces the selection, within the box's MaxLength.
+			/// </summary>
+			public void AddText(string text)
+			{
+				int start = current_.SelectionStart;
+				string remaining = current_.Text.Remove(start, current_.SelectionLength);
+				if (remaining.Length + text.Length <= current_.MaxLength)
+				{
+					current_.Text = remaining.Insert(start, text);
+					current_.SelectionStart = start + text.Length;
+				}
+				current_.Focus();
+			}
+
+			/// <summary>
+			/// Deletes the selection, or else the character before the caret.
+			/// </summary>
+			public void DeleteChar()
+			{
+				int start = current_.SelectionStart;
+				int length = current_.SelectionLength;
+				if (length == 0 && start > 0)
+				{
+					start--;
+					length = 1;
+				}
+				current_.Text = current_.Text.Remove(start, length);
+				current_.SelectionStart = start;
+				current_.Focus();
+			}
+
+			/// <summary>
+			/// Not reached: the keypad is made without its ABC key, as there is no full on-screen
+			/// keyboard to show.
+			/// </summary>
+			public void ExecuteKeyboard()
+			{
+			}
+
+			private void OnGotFocus(object sender, EventArgs e)
+			{
+				current_ = (TextBox)sender;
+			}
+		}
 
 		private static void ScaleFont(Control control, float factor)
 		{
