@@ -6,14 +6,13 @@
 // With -ssl it serves through the library's SslServerStream, with a self-signed certificate for
 // CN=localhost made at start and trusted in Mono's trust store of the current user until it
 // stops. With -silent it reads requests and never answers them.
-//   Usage: mono VmpHost.exe port [-ssl] [-silent]      (port 0 picks a free port; Ctrl+C stops)
+//   Usage: mono VmpHost.exe port [-ssl] [-silent]      (port 0 picks a free port; Ctrl+C or kill stops it)
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Net;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
-using System.Threading;
 
 using Galsabex.Payments.Core;
 using Galsabex.Payments.Core.Logging;
@@ -143,7 +142,10 @@ namespace Galsabex.Payments.Stubs
 				{
 					sockets_.Remove(socket);
 				}
-				stream.Dispose();
+				if (stream != socket)
+				{
+					stream.Dispose();
+				}
 				socket.Dispose();
 			}
 		}
@@ -201,9 +203,8 @@ namespace Galsabex.Payments.Stubs
 			VmpHost host = new VmpHost(int.Parse(args[0]), Array.IndexOf(args, "-ssl") > 0, Array.IndexOf(args, "-silent") > 0);
 			Console.WriteLine("VMP host listening on 127.0.0.1:{0}", host.Port);
 
-			ManualResetEvent stop = new ManualResetEvent(false);
-			Console.CancelKeyPress += (sender, e) => { e.Cancel = true; stop.Set(); };
-			stop.WaitOne();
+			Mono.Unix.UnixSignal.WaitAny(new Mono.Unix.UnixSignal[] {
+				new Mono.Unix.UnixSignal(Mono.Unix.Native.Signum.SIGINT), new Mono.Unix.UnixSignal(Mono.Unix.Native.Signum.SIGTERM) });
 			host.Dispose();
 			return 0;
 		}
