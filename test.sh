@@ -3,6 +3,7 @@
 # Usage: ./test.sh [xunit.console options, e.g. -class Galsabex.Payments.Tests.Core.QueueAndPoolTests]
 set -eo pipefail
 cd "$(dirname "$0")"
+stubs/kernel32comm/build.sh
 dotnet build tests -c Release -nologo -v q
 packages=$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')
 export MONO_IOMAP=all LANG=C

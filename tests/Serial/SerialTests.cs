@@ -1,0 +1,99 @@
+using System;
+using System.IO;
+using System.Threading;
+using System.Xml;
+using Galsabex.Payments.Core;
+using Galsabex.Payments.Core.Serial;
+using Galsabex.Payments.Stubs;
+using Galsabex.Payments.VTS.R100.Client.POSLib32.DefaultHandlers;
+using Galsabex.Payments.VTS.R100.Client.POSLibCommon;
+using Galsabex.Payments.VTS.R100.POSTypes;
+using Xunit;
+
+namespace Galsabex.Payments.Tests.Serial
+{
+	// The COM ports reach the receipt printer stand-in through the kernel32 comm stand-in.
+	public class SerialTests : IDisposable
+	{
+		private const string Receipt = "MERCHANT COPY\nTOTAL   10.00\nAPPROVED";
+		private readonly string file_ = Path.GetTempFileName();
+		private readonly ReceiptPrinter printer_;
+
+		public SerialTests()
+		{
+			printer_ = new ReceiptPrinter(file_, "100401", "08", "00", "0A0A0A0A0A1B6D");
+		}
+
+		public void Dispose()
+		{
+			printer_.Dispose();
+			File.Delete(file_);
+		}
+
+		private void MapPort(string name)
+		{
+			Environment.SetEnvironmentVariable("KERNEL32COMM_" + name, printer_.DevicePath);
+		}
+
+		[Fact]
+		public void PortWritesReadsWithTimeoutAndSeesTheLines()
+		{
+			MapPort("COM41");
+			SerialPort port = new SerialPort("COM41", 9600, ByteSize.EightBit, Parity.No, StopBits.One, TimeSpan.FromMilliseconds(300), TimeSpan.Zero);
+			try
+			{
+				Assert.Throws<SerialException>(() => new SerialPort("COM41"));
+				Assert.Throws<SerialException>(() => new SerialPort("COM49"));
+
+				Assert.Equal(3, port.Write(ByteArray.Parse("100401")));
+				Assert.Equal(new byte[] { 0 }, port.Read(1).Bytes);
+				DateTime start = DateTime.Now;
+				Assert.Equal("", port.ReadAscii(1));
+				Assert.True(DateTime.Now - start >= TimeSpan.FromMilliseconds(250));
+
+				port.DTR = true;
+				port.RTS = false;
+				Assert.True(port.CTS && port.DSR);
+				printer_.Dispose();
+				Assert.False(port.CTS || port.DSR);
+			}
+			finally
+			{
+				port.Dispose();
+			}
+		}
+
+		[Fact]
+		public void PrinterFromConfigPrintsReceiptWithCut()
+		{
+			MapPort("COM42");
+			SerialPrinterConfig config = new SerialPrinterConfig();
+			config.ComPort = "COM42";
+			config.StatusCommand = "100401";
+			config.StatusCommandResponseMasks = "08";
+			config.StatusCommandResponseValues = "00";
+			SerialPrinter printer = new SerialPrinter(config);
+
+			Assert.True(new PrinterHandler(printer).OnPrintReceipt(Receipt, ReceiptType.Customer));
+			Assert.True(SpinWait.SpinUntil(() => printer_.Cuts == 1, 5000));
+			Assert.Equal(Receipt + ReceiptPrinter.CutLine, File.ReadAllText(file_));
+		}
+
+		[Fact]
+		public void PrinterFromXmlPrintsOnlyWhileOnline()
+		{
+			MapPort("COM43");
+			XmlDocument doc = new XmlDocument();
+			doc.LoadXml("<default-printer type='SerialPrinter'><port>COM43</port><baud>19200</baud><databits>8</databits><parity>n</parity>"
+				+ "<stopbit>1</stopbit><pc>0A0A0A0A0A1B6D</pc><psc>100401</psc><pscm>08</pscm><pscv>00</pscv></default-printer>");
+			PrinterHandler handler = new PrinterHandler(new SerialPrinter(doc.DocumentElement));
+
+			printer_.Offline = true;
+			Assert.False(handler.OnPrintReceipt(Receipt, ReceiptType.Merchant));
+			printer_.Offline = false;
+			Assert.True(handler.OnPrintReceipt(Receipt, ReceiptType.Merchant));
+			Assert.True(SpinWait.SpinUntil(() => printer_.Cuts == 1, 5000));
+			Assert.Equal(Receipt + ReceiptPrinter.CutLine, File.ReadAllText(file_));
+		}
+	}
+}
