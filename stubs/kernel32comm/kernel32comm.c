@@ -456,13 +456,13 @@ BOOL GetCommModemStatus(int h, DWORD *status)
 			| ((lines & TIOCM_RI) ? MS_RING_ON : 0) | ((lines & TIOCM_CD) ? MS_RLSD_ON : 0);
 		return 1;
 	}
+	/* A pseudo-terminal has no modem lines: the ioctl fails with ENOTTY while its other end is
+	   open, and with EIO once that end has closed and hung it up. */
 	if (errno == ENOTTY || errno == EINVAL)
-	{
-		/* A pseudo-terminal: its other end is there until poll reports the hang-up. */
-		struct pollfd p = { h, 0, 0 };
-		poll(&p, 1, 0);
-		*status = (p.revents & POLLHUP) ? 0 : MS_CTS_ON | MS_DSR_ON | MS_RLSD_ON;
-		return 1;
-	}
-	return failErrno();
+		*status = MS_CTS_ON | MS_DSR_ON | MS_RLSD_ON;
+	else if (errno == EIO)
+		*status = 0;
+	else
+		return failErrno();
+	return 1;
 }
