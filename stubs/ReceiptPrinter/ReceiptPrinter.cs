@@ -93,6 +93,10 @@ namespace Galsabex.Payments.Stubs
 
 		public void Dispose()
 		{
+			if (stop_)
+			{
+				return;
+			}
 			stop_ = true;
 			reader_.Join();
 			close(slave_);
