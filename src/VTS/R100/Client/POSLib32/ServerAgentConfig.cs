@@ -115,10 +115,9 @@ namespace Galsabex.Payments.VTS.R100.Client.POSLib32
 
 	
 			writer.WriteStartElement("default-printer");
-			// The POS-controlled flag takes priority over any PrinterConfig, and either case
-			// writes type "null".
+			// The POS-controlled flag takes priority over any PrinterConfig.
 			if(this.PrinterPOSControlled)
-				writer.WriteAttributeString("type", "null");
+				writer.WriteAttributeString("type", "POSControlled");
 
 			else if(this.PrinterConfig is WindowsPrinterConfig)
 			{
@@ -232,9 +231,7 @@ namespace Galsabex.Payments.VTS.R100.Client.POSLib32
 					}
 					else if(val == "FilePrinter".ToLower())
 					{
-						// A file printer is loaded with the POS-controlled flag set, unlike the
-						// Windows and serial printers.
-						this.PrinterPOSControlled = true;
+						this.PrinterPOSControlled = false;
 						this.PrinterConfig = new FilePrinterConfig(node8);
 					}
 				}

@@ -202,7 +202,7 @@ namespace Galsabex.Payments.VTS.R100.Client.POSLib32.AutoConfig.Forms
 			this.installedPrinterMinus.Name = "installedPrinterMinus";
 			this.installedPrinterMinus.Size = new System.Drawing.Size(64, 23);
 			this.installedPrinterMinus.TabIndex = 4;
-			this.installedPrinterMinus.Text = "Next";
+			this.installedPrinterMinus.Text = "Previous";
 			this.installedPrinterMinus.Click += new System.EventHandler(this.installedPrinterMinus_Click);
 			// 
 			// installedPrintersPlus
@@ -212,7 +212,7 @@ namespace Galsabex.Payments.VTS.R100.Client.POSLib32.AutoConfig.Forms
 			this.installedPrintersPlus.Name = "installedPrintersPlus";
 			this.installedPrintersPlus.Size = new System.Drawing.Size(64, 23);
 			this.installedPrintersPlus.TabIndex = 3;
-			this.installedPrintersPlus.Text = "Previous";
+			this.installedPrintersPlus.Text = "Next";
 			this.installedPrintersPlus.Click += new System.EventHandler(this.installedPrintersPlus_Click);
 			// 
 			// leftMarginLabel
