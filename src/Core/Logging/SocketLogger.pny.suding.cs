@@ -376,7 +376,7 @@ namespace Galsabex.Payments.Core.Logging
 				DateTime current = DateTime.Now;
 				lock(activeLoggers_.SyncRoot)
 				{
-					IEnumerator e = activeLoggers_.GetEnumerator();
+					IEnumerator e = activeLoggers_.Values.GetEnumerator();
 					// Takes the time from whichever logger the enumeration returns first; with no
 					// loggers, the local clock is used.
 					if (e.MoveNext())
@@ -422,8 +422,8 @@ namespace Galsabex.Payments.Core.Logging
 				foreach( ServerSocketLogger logger in activeLoggers_.Values)
 				{
 					// Loggers writing the same expanded file name are dropped too, so two
-					// connections never hold the same file open.
-					if ( (logger == loggerToDrop) || (String.Compare(fullName, logger.ExpandedLogName) == 0 ) )
+					// connections never hold the same file open; a logger with no name yet matches none.
+					if ( (logger == loggerToDrop) || (fullName.Length > 0 && String.Compare(fullName, logger.ExpandedLogName) == 0 ) )
 						loggersToDrop.Add(logger);
 				}
 			}
