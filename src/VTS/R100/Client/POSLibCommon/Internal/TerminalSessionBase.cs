@@ -1010,7 +1010,10 @@ namespace Galsabex.Payments.VTS.R100.Client.POSLibCommon.Internal
 		private void BeginRead(int count)
 		{
 			targetReadCount_ = count;
-			clientSocket_.BeginRead(targetReadCount_, new EventHandler(ReadCompleteHandler));
+			// A read still pending on a socket that has since been closed must not close the
+			// socket opened after it.
+			TcpSocket socket = clientSocket_;
+			socket.BeginRead(targetReadCount_, delegate(Object sender, EventArgs e) { if (socket == clientSocket_) ReadCompleteHandler(sender, e); });
 		}
 
 
