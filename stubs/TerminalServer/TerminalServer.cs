@@ -115,7 +115,7 @@ namespace Galsabex.Payments.Stubs
 							Send(((VTSLinkRequest)message).CreateResponse());
 						}
 						else if (message is VTSLinkExecuteFunctionRequest)
-							new Thread(Execute).Start(message);
+							new Thread(Execute) { IsBackground = true }.Start(message);
 						else if (message is VTSLinkRequest)
 							Send(((VTSLinkRequest)message).CreateResponse());
 						else
@@ -170,10 +170,6 @@ namespace Galsabex.Payments.Stubs
 					else
 						RunScript(file, request.Arguments, results);
 				}
-				catch (InvalidOperationException)
-				{
-					return; // the link closed while waiting for an answer
-				}
 				catch (Exception e)
 				{
 					results.Add("Error", e.Message);
@@ -217,7 +213,9 @@ namespace Galsabex.Payments.Stubs
 			{
 				while (pending.Count > 0)
 				{
-					VTSLinkMessage answer = answers_.Take();
+					VTSLinkMessage answer;
+					if (!answers_.TryTake(out answer, TimeSpan.FromMinutes(5)))
+						throw new ApplicationException(answers_.IsCompleted ? "The link closed" : "No answer from the client");
 					string name = (string)pending[answer.RequestID];
 					if (name == null)
 						continue;
