@@ -1,20 +1,32 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
+using System.Linq;
 using System.Net;
+using System.Reflection;
 using System.Threading;
+using System.Windows.Forms;
 using Galsabex.Payments.Core;
 using Galsabex.Payments.Stubs;
 using Galsabex.Payments.VTS.R100.Client.POSLib32;
 using Galsabex.Payments.VTS.R100.Client.POSLib32.DefaultHandlers;
+using Galsabex.Payments.VTS.R100.Client.POSLib32.Forms.Standard;
 using Galsabex.Payments.VTS.R100.Client.POSLibCommon;
 using Galsabex.Payments.VTS.R100.POSTypes;
 using Xunit;
 
 namespace Galsabex.Payments.Tests.Sessions
 {
+	/// <summary>
+	/// Sessions against the Terminal Server stand-in; dialogs go through the static DialogManager,
+	/// hence its collection.
+	/// </summary>
+	[Collection("DialogManager")]
 	public class SessionTests : IDisposable
 	{
+		const string Prompt = "<title>T</title><prompt><text>P</text><summary-text></summary-text><align>left</align><type>Normal</type></prompt>";
+
 		string folder_ = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
 		TerminalServer server_;
 		TaskPoolCE pool_ = new TaskPoolCE(3);
@@ -24,6 +36,13 @@ namespace Galsabex.Payments.Tests.Sessions
 			Directory.CreateDirectory(folder_);
 			File.WriteAllText(Path.Combine(folder_, "Sale.xml"), "<script><print-receipt name='Print'><receipt-data>SALE {Amount}\nAPPROVED</receipt-data><receipt-type>Customer</receipt-type></print-receipt><result name='Text'>PAID {Amount} {Print}</result></script>");
 			File.WriteAllText(Path.Combine(folder_, "Slow.xml"), "<script><print-receipt after='1'><receipt-data>SLOW</receipt-data></print-receipt></script>");
+			File.WriteAllText(Path.Combine(folder_, "Dialogs.xml"), "<script>"
+				+ "<list-dialog name='List'>" + Prompt + "<items><item>Cheque</item><item>Savings</item></items><timeout>30</timeout></list-dialog>"
+				+ "<show-message-dialog name='Message'>" + Prompt + "<buttons><button><label>Yes</label><code>YES</code></button><button><label>No</label><code>NO</code></button></buttons><timeout>30</timeout></show-message-dialog>"
+				+ "<input-dialog name='Input'>" + Prompt + "<fields><field><label>Amount</label><type>Numeric</type><minsize>1</minsize><maxsize>6</maxsize><default>{Amount}</default></field></fields><timeout>30</timeout></input-dialog>"
+				+ "<card-swipe-dialog name='Card'>" + Prompt + "<allow-man-PAN>False</allow-man-PAN><timeout>30</timeout></card-swipe-dialog>"
+				+ "<table-dialog name='Table'>" + Prompt + "<columns><column><text>Account</text></column></columns><rows><cell><text>Cheque</text></cell></rows><timeout>30</timeout></table-dialog>"
+				+ "<list-dialog name='Gone'>" + Prompt + "<items><item>A</item></items><timeout>30</timeout></list-dialog><cancel-dialog name='Cancel' after='1'/></script>");
 			server_ = new TerminalServer(folder_, "T01");
 			server_.Start(0);
 		}
@@ -39,6 +58,7 @@ namespace Galsabex.Payments.Tests.Sessions
 		{
 			TerminalSession session = new TerminalSession(new IPEndPoint(IPAddress.Loopback, server_.Port), pool_);
 			session.PrinterHandler = new PrinterHandler(printer);
+			session.DialogHandler = new DialogHandler();
 			return session;
 		}
 
@@ -133,6 +153,63 @@ namespace Galsabex.Payments.Tests.Sessions
 			public TerminalServer Server;
 			public bool OnPrintReceipt(string text, ReceiptType type) { Server.Stop(); return true; }
 			public void Dispose() { }
+		}
+
+		/// <summary>
+		/// Acts as the operator on each new dialog form in turn, on the form's thread.
+		/// </summary>
+		static void Operate(params Action<Form>[] steps)
+		{
+			List<Form> seen = new List<Form>();
+			foreach (Action<Form> step in steps)
+			{
+				Form form = null;
+				for (int i = 0; i < 200 && form == null; i++, Thread.Sleep(50))
+					form = Application.OpenForms.OfType<BlankForm>().FirstOrDefault(f => f.Visible && f.IsHandleCreated && !seen.Contains(f));
+				Assert.NotNull(form);
+				seen.Add(form);
+				form.Invoke(new MethodInvoker(() => step(form)));
+			}
+		}
+
+		static void Press(Control form, string text)
+		{
+			Find<Button>(form).Single(b => b.Text == text).PerformClick();
+		}
+
+		static List<T> Find<T>(Control root) where T : Control
+		{
+			List<T> found = new List<T>();
+			foreach (Control child in root.Controls)
+			{
+				if (child is T)
+					found.Add((T)child);
+				found.AddRange(Find<T>(child));
+			}
+			return found;
+		}
+
+		[Fact]
+		public void EveryDialogIsShownAndAnswered()
+		{
+			using (TerminalSession session = NewSession(null))
+			{
+				Assert.True(session.Open("T01", "LANE1"));
+				ExecuteFunctionResult result = null;
+				ManualResetEvent done = new ManualResetEvent(false);
+				session.BeginExecuteFunction(Args("Dialogs"), r => { result = r; done.Set(); });
+				Operate(f =>
+				{
+					typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Find<ClickableLabel>(f).Single(l => l.Text == "Savings"), new object[] { EventArgs.Empty });
+					Press(f, "OK");
+				}, f => Press(f, "No"), f => Press(f, "OK"), f => Press(f, "Cancel"), f => Press(f, "OK"));
+				Assert.True(done.WaitOne(20000));
+				NameValueCollection values = result.ReturnValues;
+				Assert.Equal(new[] { "#OK", "1", "NO", "#OK", "1000", "#CANCEL", "#OK", "#ABORTED", "OK" },
+					new[] { "List", "List.Field1", "Message", "Input", "Input.Field1", "Card", "Table", "Gone", "Cancel" }.Select(n => values[n]));
+				Assert.DoesNotContain(Application.OpenForms.OfType<BlankForm>(), f => f.Visible);
+				session.Close();
+			}
 		}
 	}
 }
