@@ -5,9 +5,10 @@
 // card-swipe-dialog, input-dialog, list-dialog, table-dialog, print-receipt, cancel-dialog) and
 // <result name="..."> templates. Each request is sent after the answers to the earlier ones, or
 // after="seconds" after the previous one was sent. "{Name}" in the script is replaced by the
-// function's argument or an earlier answer of that name. The reply holds every answer (the step's
-// name="..." or StepN: the dialog's result code, its fields as Name.Field1..., a print's or a
-// cancel's OK/FAILED) and the filled-in results. An unknown function gets an Error result.
+// function's argument or the earlier answer of that name (by nothing if there is none). The reply
+// holds every answer (the step's name="..." or StepN: the dialog's result code, its fields as
+// Name.Field1..., a print's or a cancel's OK/FAILED) and the filled-in results. An unknown
+// function gets an Error result.
 //   Usage: TerminalServer.exe port scriptFolder terminal...
 using System;
 using System.Collections;
@@ -16,6 +17,7 @@ using System.Collections.Specialized;
 using System.Globalization;
 using System.IO;
 using System.Net;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Xml;
 
@@ -238,13 +240,10 @@ namespace Galsabex.Payments.Stubs
 				}
 			}
 
-			/// <summary>Replaces each "{Name}" that has a value; inside XML the value is escaped.</summary>
+			/// <summary>Replaces each "{Name}" by its value (escaped inside XML), or by nothing.</summary>
 			private static string Fill(string text, NameValueCollection values, bool xml)
 			{
-				foreach (string name in values.Keys)
-					if (name != null)
-						text = text.Replace("{" + name + "}", xml ? VTSLinkMessage.NormaliseXML(values[name]) : values[name]);
-				return text;
+				return Regex.Replace(text, @"\{([\w.]+)\}", m => xml ? VTSLinkMessage.NormaliseXML(values[m.Groups[1].Value]) : values[m.Groups[1].Value]);
 			}
 		}
 	}
