@@ -1,10 +1,14 @@
 using System;
+using System.Collections.Specialized;
 using System.IO;
 using System.Threading;
+using System.Windows.Forms;
 using System.Xml;
 using Galsabex.Payments.Core;
 using Galsabex.Payments.Core.Serial;
 using Galsabex.Payments.Stubs;
+using Galsabex.Payments.VTS.R100.Client.POSLib32;
+using Galsabex.Payments.VTS.R100.Client.POSLib32.AutoConfig.Forms;
 using Galsabex.Payments.VTS.R100.Client.POSLib32.DefaultHandlers;
 using Galsabex.Payments.VTS.R100.Client.POSLibCommon;
 using Galsabex.Payments.VTS.R100.POSTypes;
@@ -12,7 +16,9 @@ using Xunit;
 
 namespace Galsabex.Payments.Tests.Serial
 {
-	// The COM ports reach the receipt printer stand-in through the kernel32 comm stand-in.
+	// The COM ports reach the receipt printer stand-in through the kernel32 comm stand-in. The
+	// wizard and ServerAgent use the process-wide DialogManager.
+	[Collection("DialogManager")]
 	public class SerialTests : IDisposable
 	{
 		private const string Receipt = "MERCHANT COPY\nTOTAL   10.00\nAPPROVED";
@@ -33,6 +39,15 @@ namespace Galsabex.Payments.Tests.Serial
 		private void MapPort(string name)
 		{
 			Environment.SetEnvironmentVariable("KERNEL32COMM_" + name, printer_.DevicePath);
+		}
+
+		// A default-printer element for a TM-T88 on the given port.
+		private static XmlElement PrinterXml(string port)
+		{
+			XmlDocument doc = new XmlDocument();
+			doc.LoadXml("<default-printer type='SerialPrinter'><port>" + port + "</port><baud>19200</baud><databits>8</databits><parity>n</parity>"
+				+ "<stopbit>1</stopbit><pc>0A0A0A0A0A1B6D</pc><psc>100401</psc><pscm>08</pscm><pscv>00</pscv></default-printer>");
+			return doc.DocumentElement;
 		}
 
 		[Fact]
@@ -83,10 +98,7 @@ namespace Galsabex.Payments.Tests.Serial
 		public void PrinterFromXmlPrintsOnlyWhileOnline()
 		{
 			MapPort("COM43");
-			XmlDocument doc = new XmlDocument();
-			doc.LoadXml("<default-printer type='SerialPrinter'><port>COM43</port><baud>19200</baud><databits>8</databits><parity>n</parity>"
-				+ "<stopbit>1</stopbit><pc>0A0A0A0A0A1B6D</pc><psc>100401</psc><pscm>08</pscm><pscv>00</pscv></default-printer>");
-			PrinterHandler handler = new PrinterHandler(new SerialPrinter(doc.DocumentElement));
+			PrinterHandler handler = new PrinterHandler(new SerialPrinter(PrinterXml("COM43")));
 
 			printer_.Offline = true;
 			Assert.False(handler.OnPrintReceipt(Receipt, ReceiptType.Merchant));
@@ -94,6 +106,90 @@ namespace Galsabex.Payments.Tests.Serial
 			Assert.True(handler.OnPrintReceipt(Receipt, ReceiptType.Merchant));
 			Assert.True(SpinWait.SpinUntil(() => printer_.Cuts == 1, 5000));
 			Assert.Equal(Receipt + ReceiptPrinter.CutLine, File.ReadAllText(file_));
+		}
+
+		[Fact]
+		public void SessionPrintsTheServersReceiptOnTheDefaultPrinter()
+		{
+			MapPort("COM44");
+			string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+			Directory.CreateDirectory(folder);
+			File.WriteAllText(Path.Combine(folder, "Sale.xml"), "<script><print-receipt name='Print'><receipt-data>" + Receipt + "</receipt-data></print-receipt></script>");
+			TerminalServer server = new TerminalServer(folder, "T01");
+			server.Start(0);
+			XmlDocument doc = new XmlDocument();
+			doc.LoadXml("<poslib-config><vts><host>127.0.0.1</host><port>" + server.Port + "</port></vts><dialogs/></poslib-config>");
+			doc.DocumentElement.AppendChild(doc.ImportNode(PrinterXml("COM44"), true));
+			ServerAgent.Initialise(doc.DocumentElement);
+			try
+			{
+				using (ITerminalSession session = ServerAgent.CreateSession())
+				{
+					Assert.True(session.Open("T01", "LANE1"));
+					NameValueCollection args = new NameValueCollection();
+					args.Add("Function", "Sale");
+					Assert.Equal("OK", session.ExecuteFunction(args).ReturnValues["Print"]);
+					session.Close();
+				}
+			}
+			finally
+			{
+				ServerAgent.Finalise();
+				server.Stop();
+				Directory.Delete(folder, true);
+			}
+			Assert.True(SpinWait.SpinUntil(() => printer_.Cuts == 1, 5000));
+			Assert.Equal(Receipt + ReceiptPrinter.CutLine, File.ReadAllText(file_));
+		}
+
+		private static T Find<T>(Form form, string name) where T : Control
+		{
+			return (T)form.Controls.Find(name, true)[0];
+		}
+
+		[Fact]
+		public void WizardPrintsItsTestPageOnTheSerialPrinter()
+		{
+			MapPort("COM45");
+			// The operator picks the serial printer, port COM45 and the TM-T88 model, asks for the
+			// test page and says it printed well.
+			System.Windows.Forms.Timer operatorTimer = new System.Windows.Forms.Timer();
+			operatorTimer.Interval = 50;
+			operatorTimer.Tick += delegate
+			{
+				foreach (Form form in Application.OpenForms)
+				{
+					if (!form.Modal || !form.Visible || form.Tag != null)
+						continue;
+					form.Tag = "answered";
+					string button = "yesBtn";
+					if (form is PrinterSelection)
+					{
+						Find<RadioButton>(form, "serialPrinter").Checked = true;
+						button = "continueBtn";
+					}
+					else if (form is SerialPrinterParameters)
+					{
+						Find<TextBox>(form, "comPort").Text = "COM45";
+						Find<ComboBox>(form, "printerModel").SelectedIndex = 1;
+						button = "continueBtn";
+					}
+					Find<Button>(form, button).PerformClick();
+					break;
+				}
+			};
+			operatorTimer.Start();
+			try
+			{
+				ServerAgentConfig config = ServerAgentAutoConfigWizard.Execute(new ServerAgentConfig(), ConfigurationDefaults.Dialog | ConfigurationDefaults.TerminalServer);
+				Assert.Equal("COM45", ((SerialPrinterConfig)config.PrinterConfig).ComPort);
+			}
+			finally
+			{
+				operatorTimer.Dispose();
+			}
+			Assert.True(SpinWait.SpinUntil(() => printer_.Cuts == 1, 5000));
+			Assert.StartsWith("-------- PRINTER TEST --------\n", File.ReadAllText(file_));
 		}
 	}
 }
