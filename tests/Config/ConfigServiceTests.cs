@@ -1,13 +1,17 @@
 using System;
 using System.IO;
 using System.Net.Sockets;
-using System.Xml;
 using Galsabex.Payments.Stubs;
-using Galsabex.Payments.VTS.R100.ClientConfiguration;
+using Galsabex.Payments.VTS.R100.Client.POSLib32;
+using Galsabex.Payments.VTS.R100.Client.POSLibCommon;
 using Xunit;
 
 namespace Galsabex.Payments.Tests.Config
 {
+	/// <summary>
+	/// ServerAgent is static and sets up the static DialogManager, hence its collection.
+	/// </summary>
+	[Collection("DialogManager")]
 	public class ConfigServiceTests : IDisposable
 	{
 		const string Lane = "<poslib-config><vts><host>127.0.0.1</host><port>21000</port></vts><dialogs><scaling>1</scaling></dialogs><default-printer type=\"FilePrinter\"><printtofile>r.txt</printtofile></default-printer></poslib-config>";
@@ -30,25 +34,33 @@ namespace Galsabex.Payments.Tests.Config
 		}
 
 		[Fact]
-		public void ReaderFetchesTheClientsElement()
+		public void InitialiseAsksTheServiceThenDefault()
 		{
-			ClientConfigurationReader reader = new ClientConfigurationReader("127.0.0.1", service_.Port);
-			Assert.Equal(Lane, reader.ReadApplicationConfig("LANE01", "poslib-config"));
+			ServerAgent.Initialise("127.0.0.1", service_.Port, "LANE01");
+			Assert.IsType<FilePrinter>(ServerAgent.DefaultPrinter);
+			ServerAgent.Finalise();
 
-			XmlDocument unknown = new XmlDocument();
-			unknown.LoadXml(reader.ReadApplicationConfig("LANE99", "poslib-config"));
-			Assert.Equal("poslib-config", unknown.DocumentElement.Name);
-			Assert.Equal("Unknown client 'LANE99'", unknown.DocumentElement["configserver"].GetAttribute("error"));
-			unknown.LoadXml(reader.ReadApplicationConfig("LANE01", "absent"));
-			Assert.NotNull(unknown.DocumentElement["configserver"]);
+			ApplicationException error = Assert.Throws<ApplicationException>(() => ServerAgent.Initialise("127.0.0.1", service_.Port, "LANE99"));
+			Assert.Equal("Unable to retrieve configuration for 'Default' POS Lib client. Unknown client 'Default'", error.Message);
+
+			File.WriteAllText(Path.Combine(folder_, "Default.xml"), "<poslib-config><vts><host>127.0.0.1</host><port>21000</port></vts></poslib-config>");
+			ServerAgent.Initialise("127.0.0.1", service_.Port, "LANE99");
+			Assert.IsType<NullPrinter>(ServerAgent.DefaultPrinter);
+			ServerAgent.Finalise();
 		}
 
 		[Fact]
-		public void ReaderThrowsWithNoService()
+		public void ConfigFileCanPointAtTheService()
 		{
-			int port = service_.Port;
+			string file = Path.Combine(folder_, "pos.config");
+			File.WriteAllText(file, "<pos><remote-config><host>127.0.0.1</host><port>" + service_.Port + "</port><client>LANE01</client></remote-config></pos>");
+			ServerAgent.Initialise(file);
+			Assert.IsType<FilePrinter>(ServerAgent.DefaultPrinter);
+			ServerAgent.Finalise();
+
 			service_.Stop();
-			Assert.ThrowsAny<SocketException>(() => new ClientConfigurationReader("127.0.0.1", port).ReadApplicationConfig("LANE01", "poslib-config"));
+			ApplicationException error = Assert.Throws<ApplicationException>(() => ServerAgent.Initialise(file));
+			Assert.IsType<SocketException>(error.InnerException);
 			service_.Start(0);
 		}
 	}

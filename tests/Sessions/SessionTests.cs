@@ -7,10 +7,9 @@ using System.Net;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
-using Galsabex.Payments.Core;
+using System.Xml;
 using Galsabex.Payments.Stubs;
 using Galsabex.Payments.VTS.R100.Client.POSLib32;
-using Galsabex.Payments.VTS.R100.Client.POSLib32.DefaultHandlers;
 using Galsabex.Payments.VTS.R100.Client.POSLib32.Forms.Standard;
 using Galsabex.Payments.VTS.R100.Client.POSLibCommon;
 using Galsabex.Payments.VTS.R100.POSTypes;
@@ -19,8 +18,8 @@ using Xunit;
 namespace Galsabex.Payments.Tests.Sessions
 {
 	/// <summary>
-	/// Sessions against the Terminal Server stand-in; dialogs go through the static DialogManager,
-	/// hence its collection.
+	/// Sessions made by ServerAgent against the Terminal Server stand-in; ServerAgent and the
+	/// DialogManager it sets up are static, hence one collection.
 	/// </summary>
 	[Collection("DialogManager")]
 	public class SessionTests : IDisposable
@@ -29,7 +28,6 @@ namespace Galsabex.Payments.Tests.Sessions
 
 		string folder_ = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
 		TerminalServer server_;
-		TaskPoolCE pool_ = new TaskPoolCE(3);
 
 		public SessionTests()
 		{
@@ -45,21 +43,18 @@ namespace Galsabex.Payments.Tests.Sessions
 				+ "<list-dialog name='Gone'>" + Prompt + "<items><item>A</item></items><timeout>30</timeout></list-dialog><cancel-dialog name='Cancel' after='1'/></script>");
 			server_ = new TerminalServer(folder_, "T01");
 			server_.Start(0);
+			XmlDocument config = new XmlDocument();
+			config.LoadXml("<poslib-config><vts><host>127.0.0.1</host><port>" + server_.Port + "</port></vts><default-printer type='FilePrinter'><printtofile>"
+				+ Path.Combine(folder_, "receipts.txt") + "</printtofile></default-printer></poslib-config>");
+			ServerAgent.Initialise(config.DocumentElement);
 		}
 
 		public void Dispose()
 		{
+			ServerAgent.OnCreateSession = null;
+			ServerAgent.Finalise();
 			server_.Stop();
-			pool_.Dispose();
 			Directory.Delete(folder_, true);
-		}
-
-		TerminalSession NewSession(IPrinter printer)
-		{
-			TerminalSession session = new TerminalSession(new IPEndPoint(IPAddress.Loopback, server_.Port), pool_);
-			session.PrinterHandler = new PrinterHandler(printer);
-			session.DialogHandler = new DialogHandler();
-			return session;
 		}
 
 		static NameValueCollection Args(string function)
@@ -73,14 +68,14 @@ namespace Galsabex.Payments.Tests.Sessions
 		[Fact]
 		public void OpenOnlyForAKnownTerminal()
 		{
-			using (TerminalSession session = NewSession(null))
+			using (ITerminalSession session = ServerAgent.CreateSession())
 			{
 				Assert.True(session.Open("T01", "LANE1"));
 				Assert.True(session.IsOpen);
 				session.Close();
 				Assert.False(session.IsOpen);
 			}
-			using (TerminalSession session = NewSession(null))
+			using (ITerminalSession session = ServerAgent.CreateSession())
 			{
 				Assert.False(session.Open("T99", "LANE1"));
 				Assert.False(session.IsOpen);
@@ -90,19 +85,22 @@ namespace Galsabex.Payments.Tests.Sessions
 		[Fact]
 		public void ExecuteFunctionPrintsTheReceipt()
 		{
-			string file = Path.Combine(folder_, "receipts.txt");
-			using (TerminalSession session = NewSession(new FilePrinter(new FilePrinterConfig { PrintToFile = file })))
+			using (ITerminalSession session = ServerAgent.CreateSession())
 			{
 				Assert.True(session.Open("T01", "LANE1"));
 				ExecuteFunctionResult result = session.ExecuteFunction(Args("Sale"));
 				Assert.Equal(RequestResult.OK, result.RequestResult);
 				Assert.Equal("OK", result.ReturnValues["Print"]);
 				Assert.Equal("PAID 1000 OK", result.ReturnValues["Text"]);
-				Assert.StartsWith("SALE 1000\r\nAPPROVED", File.ReadAllText(file));
-
-				session.PrinterHandler = new PrinterHandler(new NullPrinter());
-				Assert.Equal("PAID 1000 FAILED", session.ExecuteFunction(Args("Sale")).ReturnValues["Text"]);
+				Assert.StartsWith("SALE 1000\r\nAPPROVED", File.ReadAllText(Path.Combine(folder_, "receipts.txt")));
 				Assert.Equal("Unknown function 'Refund'", session.ExecuteFunction(Args("Refund")).ReturnValues["Error"]);
+				session.Close();
+			}
+			ServerAgent.DefaultPrinter = new NullPrinter();
+			using (ITerminalSession session = ServerAgent.CreateSession())
+			{
+				Assert.True(session.Open("T01", "LANE1"));
+				Assert.Equal("PAID 1000 FAILED", session.ExecuteFunction(Args("Sale")).ReturnValues["Text"]);
 				session.Close();
 			}
 		}
@@ -110,7 +108,8 @@ namespace Galsabex.Payments.Tests.Sessions
 		[Fact]
 		public void BeginExecuteFunctionCallsBackOrIsPolled()
 		{
-			using (TerminalSession session = NewSession(new NullPrinter()))
+			ServerAgent.DefaultPrinter = new NullPrinter();
+			using (ITerminalSession session = ServerAgent.CreateSession())
 			{
 				Assert.True(session.Open("T01", "LANE1"));
 				ExecuteFunctionResult called = null;
@@ -133,9 +132,15 @@ namespace Galsabex.Payments.Tests.Sessions
 		[Fact]
 		public void LostLinkFailsTheCallAndOpenReconnects()
 		{
-			using (TerminalSession session = NewSession(null))
+			CreateSessionHandler standard = ServerAgent.OnCreateSession;
+			ServerAgent.OnCreateSession = () =>
 			{
-				session.PrinterHandler = new StoppingHandler { Server = server_ };
+				ITerminalSession made = standard();
+				made.PrinterHandler = new StoppingHandler { Server = server_ };
+				return made;
+			};
+			using (ITerminalSession session = ServerAgent.CreateSession())
+			{
 				Assert.True(session.Open("T01", "LANE1"));
 				Assert.Equal(RequestResult.GeneralFailure, session.ExecuteFunction(Args("Sale")).RequestResult);
 				Assert.False(session.IsOpen);
@@ -192,7 +197,7 @@ namespace Galsabex.Payments.Tests.Sessions
 		[Fact]
 		public void EveryDialogIsShownAndAnswered()
 		{
-			using (TerminalSession session = NewSession(null))
+			using (ITerminalSession session = ServerAgent.CreateSession())
 			{
 				Assert.True(session.Open("T01", "LANE1"));
 				ExecuteFunctionResult result = null;
