@@ -1,11 +1,16 @@
 using System;
+using System.Collections.Specialized;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
+using System.Windows.Forms;
 using System.Xml;
+using Galsabex.Payments.Stubs;
 using Galsabex.Payments.VTS.R100.Client.POSLib32;
+using Galsabex.Payments.VTS.R100.Client.POSLib32.AutoConfig.Forms;
+using Galsabex.Payments.VTS.R100.Client.POSLibCommon;
 using Xunit;
 
 namespace Galsabex.Payments.Tests.Printing
@@ -13,8 +18,10 @@ namespace Galsabex.Payments.Tests.Printing
 	/// <summary>
 	/// Prints on the CUPS printer PDF (the default printer) that test.sh starts with stubs/cups/cups.sh;
 	/// cups-pdf writes each job to ~/PDF, read back with pdftotext. The stand-in in stubs/SystemManagement
-	/// answers the printer's WMI queries from CUPS.
+	/// answers the printer's WMI queries from CUPS. The wizard and ServerAgent use the process-wide
+	/// DialogManager, and every test here prints on PDF, which one of them stops.
 	/// </summary>
+	[Collection("DialogManager")]
 	public class WindowsPrinterTests
 	{
 		private const string Receipt = "MERCHANT COPY\nTOTAL 10.00\nAPPROVED";
@@ -24,7 +31,9 @@ namespace Galsabex.Payments.Tests.Printing
 		{
 			WindowsPrinterConfig config = new WindowsPrinterConfig(Xml("<default-printer type='WindowsPrinter'><printer-name>PDF</printer-name>"
 				+ "<margin-top>50</margin-top><margin-left>100</margin-left><line-height>40</line-height><print-timeout>10</print-timeout></default-printer>"));
-			Match[] words = PrintAndRead(new WindowsPrinter(config), Receipt, null);
+			string[] before = Pdfs();
+			Assert.True(new WindowsPrinter(config).Print(Receipt));
+			Match[] words = Printed(before, null);
 
 			Assert.Equal("MERCHANT COPY TOTAL 10.00 APPROVED", string.Join(" ", words.Select(w => w.Groups[4].Value)));
 			Assert.InRange(At(words[0], 1), 99, 102);
@@ -40,7 +49,9 @@ namespace Galsabex.Payments.Tests.Printing
 				+ "<margin-top>200</margin-top><margin-left>60</margin-left><print-timeout>10</print-timeout></config></default-printer>"));
 			Assert.Equal("PDF", printer.PrinterName);
 			string fonts = null;
-			Match[] words = PrintAndRead(printer, Receipt, file => fonts = Run("pdffonts", "\"" + file + "\""));
+			string[] before = Pdfs();
+			Assert.True(printer.Print(Receipt));
+			Match[] words = Printed(before, file => fonts = Run("pdffonts", "\"" + file + "\""));
 
 			Assert.Equal(5, words.Length);
 			Assert.Contains("DejaVuSansMono", fonts);
@@ -75,6 +86,87 @@ namespace Galsabex.Payments.Tests.Printing
 			Assert.Equal("PDF", new WindowsPrinter(new WindowsPrinterConfig { PrinterName = "NoSuchPrinter" }).PrinterName);
 		}
 
+		[Fact]
+		public void SessionPrintsTheServersReceiptOnTheDefaultPrinter()
+		{
+			string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+			Directory.CreateDirectory(folder);
+			File.WriteAllText(Path.Combine(folder, "Sale.xml"), "<script><print-receipt name='Print'><receipt-data>" + Receipt + "</receipt-data></print-receipt></script>");
+			TerminalServer server = new TerminalServer(folder, "T01");
+			server.Start(0);
+			string[] before = Pdfs();
+			ServerAgent.Initialise(Xml("<poslib-config><vts><host>127.0.0.1</host><port>" + server.Port + "</port></vts><dialogs/>"
+				+ "<default-printer type='WindowsPrinter'><config><print-timeout>10</print-timeout></config></default-printer></poslib-config>"));
+			try
+			{
+				using (ITerminalSession session = ServerAgent.CreateSession())
+				{
+					Assert.True(session.Open("T01", "LANE1"));
+					NameValueCollection args = new NameValueCollection();
+					args.Add("Function", "Sale");
+					Assert.Equal("OK", session.ExecuteFunction(args).ReturnValues["Print"]);
+					session.Close();
+				}
+			}
+			finally
+			{
+				ServerAgent.Finalise();
+				server.Stop();
+				Directory.Delete(folder, true);
+			}
+			Assert.Equal("MERCHANT COPY TOTAL 10.00 APPROVED", string.Join(" ", Printed(before, null).Select(w => w.Groups[4].Value)));
+		}
+
+		[Fact]
+		public void WizardListsThePdfPrinterAndPrintsItsTestPage()
+		{
+			// The operator picks a Windows printer, then PDF from the installed printers, asks for the
+			// test page and says it printed well.
+			string[] listed = null;
+			System.Windows.Forms.Timer operatorTimer = new System.Windows.Forms.Timer();
+			operatorTimer.Interval = 50;
+			operatorTimer.Tick += delegate
+			{
+				foreach (Form form in Application.OpenForms)
+				{
+					if (!form.Modal || !form.Visible || form.Tag != null)
+						continue;
+					form.Tag = "answered";
+					string button = "yesBtn";
+					if (form is PrinterSelection)
+					{
+						((RadioButton)form.Controls.Find("windowsPrinter", true)[0]).Checked = true;
+						button = "continueBtn";
+					}
+					else if (form is WindowsPrinterParameters)
+					{
+						ComboBox installed = (ComboBox)form.Controls.Find("installedPrinters", true)[0];
+						listed = installed.Items.Cast<string>().ToArray();
+						((RadioButton)form.Controls.Find("selectPrinter", true)[0]).Checked = true;
+						installed.SelectedItem = "PDF";
+						button = "continueBtn";
+					}
+					((Button)form.Controls.Find(button, true)[0]).PerformClick();
+					break;
+				}
+			};
+			string[] before = Pdfs();
+			operatorTimer.Start();
+			try
+			{
+				ServerAgentConfig config = ServerAgentAutoConfigWizard.Execute(new ServerAgentConfig(), ConfigurationDefaults.Dialog | ConfigurationDefaults.TerminalServer);
+				Assert.Equal("PDF", ((WindowsPrinterConfig)config.PrinterConfig).PrinterName);
+			}
+			finally
+			{
+				operatorTimer.Dispose();
+			}
+			Assert.Contains("PDF", listed);
+			string page = string.Join(" ", Printed(before, null).Select(w => w.Groups[4].Value));
+			Assert.StartsWith("-------- PRINTER TEST --------", page);
+			Assert.EndsWith("------ PRINTER TEST END ------", page);
+		}
+
 		private static XmlNode Xml(string xml)
 		{
 			XmlDocument document = new XmlDocument();
@@ -88,18 +180,22 @@ namespace Galsabex.Payments.Tests.Printing
 			return double.Parse(word.Groups[coordinate].Value);
 		}
 
-		/// <summary>
-		/// Prints the text, checks Print returns true, and returns the words of the file cups-pdf writes
-		/// for it (pdftotext -bbox); inspect gets the file before it is deleted.
-		/// </summary>
-		private static Match[] PrintAndRead(WindowsPrinter printer, string text, Action<string> inspect)
+		private static readonly string outDir_ = Path.Combine(Environment.GetEnvironmentVariable("HOME"), "PDF");
+
+		private static string[] Pdfs()
 		{
-			string dir = Path.Combine(Environment.GetEnvironmentVariable("HOME"), "PDF");
-			string[] before = Directory.Exists(dir) ? Directory.GetFiles(dir) : new string[0];
-			Assert.True(printer.Print(text));
+			return Directory.Exists(outDir_) ? Directory.GetFiles(outDir_) : new string[0];
+		}
+
+		/// <summary>
+		/// Waits for the file cups-pdf writes for a job printed since before, and returns its words
+		/// (pdftotext -bbox); inspect gets the file before it is deleted.
+		/// </summary>
+		private static Match[] Printed(string[] before, Action<string> inspect)
+		{
 			for (DateTime end = DateTime.Now.AddSeconds(15); DateTime.Now < end; Thread.Sleep(200))
 			{
-				string file = Directory.Exists(dir) ? Directory.GetFiles(dir, "*.pdf").Except(before).FirstOrDefault() : null;
+				string file = Pdfs().Except(before).FirstOrDefault();
 				string page = file == null ? "" : Run("pdftotext", "-bbox \"" + file + "\" -");
 				if (page.Contains("</page>"))
 				{
@@ -111,7 +207,7 @@ namespace Galsabex.Payments.Tests.Printing
 					return Regex.Matches(page, "<word xMin=\"([\\d.]+)\" yMin=\"([\\d.]+)\" xMax=\"[\\d.]+\" yMax=\"([\\d.]+)\">([^<]*)</word>").Cast<Match>().ToArray();
 				}
 			}
-			throw new TimeoutException("No PDF from the printer PDF in " + dir);
+			throw new TimeoutException("No PDF from the printer PDF in " + outDir_);
 		}
 
 		private static string Run(string program, string arguments)
