@@ -111,57 +111,15 @@ namespace Galsabex.Payments.VTS.R100.Client.POSLib32.Forms.Standard
 		}
 
 		/// <summary>
-		/// Free text entry: a caption, a text box (masked for a Password field) and a warning icon
-		/// while its length is outside the field's minimum and maximum.
+		/// Free text entry: NumericText's caption, text box (masked for a Password field) and warning
+		/// icon, valid while its length is within the field's minimum and maximum.
 		/// </summary>
-		private class TextField : DataControl
+		private class TextField : NumericText
 		{
-			private InputField field_;
-			private InputValidationDelegate handler_;
-
-			private Label labelControl_ = new Label();
-			private TextBox txtControl_ = new TextBox();
-			private ImageButton error_ = new ImageButton(17, 17);
-
 			public TextField(InputField field, InputValidationDelegate handler, Font dataFont)
+				: base(field, handler, dataFont)
 			{
-				Font = dataFont;
-				field_ = field;
-
-				labelControl_.Font = dataFont;
-				labelControl_.UseCompatibleTextRendering = true;
-				labelControl_.Bounds = new Rectangle(0, 0, 125, 16);
-				labelControl_.Text = field.Label;
-				labelControl_.TabStop = false;
-
-				txtControl_.Font = dataFont;
-				txtControl_.Bounds = new Rectangle(0, 16, 125, 16);
-				txtControl_.MaxLength = field.MaxFieldLength;
 				txtControl_.UseSystemPasswordChar = (field.FieldType == InputFieldType.Password);
-				txtControl_.Text = field.DefaultValue;
-
-				error_.Image = ImageCollection.ValidationWarning;
-				error_.Location = new Point(128, 16);
-				error_.TabStop = false;
-
-				Controls.Add(txtControl_);
-				Controls.Add(error_);
-				Controls.Add(labelControl_);
-				Size = new Size(150, 38);
-
-				// Set last, so the default text above raises no validation.
-				handler_ = handler;
-				txtControl_.TextChanged += new EventHandler(txtControl_TextChanged);
-			}
-
-			public override int GetPreferredWidth()
-			{
-				return 150;
-			}
-
-			public override void Initialise(int width)
-			{
-				Width = width;
 			}
 
 			public override bool ValidateControl()
@@ -171,19 +129,6 @@ namespace Galsabex.Payments.VTS.R100.Client.POSLib32.Forms.Standard
 				error_.Visible = !result;
 
 				return result;
-			}
-
-			public override ArrayList GetResultData()
-			{
-				ArrayList result = new ArrayList();
-				result.Add(txtControl_.Text);
-
-				return result;
-			}
-
-			private void txtControl_TextChanged(object sender, EventArgs e)
-			{
-				handler_();
 			}
 		}
 	}

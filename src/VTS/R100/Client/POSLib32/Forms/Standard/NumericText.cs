@@ -15,12 +15,12 @@ namespace Galsabex.Payments.VTS.R100.Client.POSLib32.Forms.Standard
     {
         private InputValidationDelegate numericValidationHandler_;   
 
-        private InputField field_ = new InputField();
+        protected InputField field_ = new InputField();
 
         private Panel panelControl_;
         private Label labelControl_;
-        private TextBox txtControl_;
-        private ImageButton error_ = new ImageButton(17, 17);
+        protected TextBox txtControl_;
+        protected ImageButton error_ = new ImageButton(17, 17);
 
         public NumericText(InputField field, InputValidationDelegate handler, Font dataFont)
         {
