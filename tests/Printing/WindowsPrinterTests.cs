@@ -8,6 +8,7 @@ using System.Threading;
 using System.Windows.Forms;
 using System.Xml;
 using Galsabex.Payments.Stubs;
+using Galsabex.Payments.Tests.Sessions;
 using Galsabex.Payments.VTS.R100.Client.POSLib32;
 using Galsabex.Payments.VTS.R100.Client.POSLib32.AutoConfig.Forms;
 using Galsabex.Payments.VTS.R100.Client.POSLibCommon;
@@ -89,31 +90,8 @@ namespace Galsabex.Payments.Tests.Printing
 		[Fact]
 		public void SessionPrintsTheServersReceiptOnTheDefaultPrinter()
 		{
-			string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-			Directory.CreateDirectory(folder);
-			File.WriteAllText(Path.Combine(folder, "Sale.xml"), "<script><print-receipt name='Print'><receipt-data>" + Receipt + "</receipt-data></print-receipt></script>");
-			TerminalServer server = new TerminalServer(folder, "T01");
-			server.Start(0);
 			string[] before = Pdfs();
-			ServerAgent.Initialise(Xml("<poslib-config><vts><host>127.0.0.1</host><port>" + server.Port + "</port></vts><dialogs/>"
-				+ "<default-printer type='WindowsPrinter'><config><print-timeout>10</print-timeout></config></default-printer></poslib-config>"));
-			try
-			{
-				using (ITerminalSession session = ServerAgent.CreateSession())
-				{
-					Assert.True(session.Open("T01", "LANE1"));
-					NameValueCollection args = new NameValueCollection();
-					args.Add("Function", "Sale");
-					Assert.Equal("OK", session.ExecuteFunction(args).ReturnValues["Print"]);
-					session.Close();
-				}
-			}
-			finally
-			{
-				ServerAgent.Finalise();
-				server.Stop();
-				Directory.Delete(folder, true);
-			}
+			Assert.Equal("OK", SessionTests.PrintThroughSession(Receipt, "<default-printer type='WindowsPrinter'><config><print-timeout>10</print-timeout></config></default-printer>"));
 			Assert.Equal("MERCHANT COPY TOTAL 10.00 APPROVED", string.Join(" ", Printed(before, null).Select(w => w.Groups[4].Value)));
 		}
 

@@ -7,6 +7,7 @@ using System.Xml;
 using Galsabex.Payments.Core;
 using Galsabex.Payments.Core.Serial;
 using Galsabex.Payments.Stubs;
+using Galsabex.Payments.Tests.Sessions;
 using Galsabex.Payments.VTS.R100.Client.POSLib32;
 using Galsabex.Payments.VTS.R100.Client.POSLib32.AutoConfig.Forms;
 using Galsabex.Payments.VTS.R100.Client.POSLib32.DefaultHandlers;
@@ -112,32 +113,7 @@ namespace Galsabex.Payments.Tests.Serial
 		public void SessionPrintsTheServersReceiptOnTheDefaultPrinter()
 		{
 			MapPort("COM44");
-			string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-			Directory.CreateDirectory(folder);
-			File.WriteAllText(Path.Combine(folder, "Sale.xml"), "<script><print-receipt name='Print'><receipt-data>" + Receipt + "</receipt-data></print-receipt></script>");
-			TerminalServer server = new TerminalServer(folder, "T01");
-			server.Start(0);
-			XmlDocument doc = new XmlDocument();
-			doc.LoadXml("<poslib-config><vts><host>127.0.0.1</host><port>" + server.Port + "</port></vts><dialogs/></poslib-config>");
-			doc.DocumentElement.AppendChild(doc.ImportNode(PrinterXml("COM44"), true));
-			ServerAgent.Initialise(doc.DocumentElement);
-			try
-			{
-				using (ITerminalSession session = ServerAgent.CreateSession())
-				{
-					Assert.True(session.Open("T01", "LANE1"));
-					NameValueCollection args = new NameValueCollection();
-					args.Add("Function", "Sale");
-					Assert.Equal("OK", session.ExecuteFunction(args).ReturnValues["Print"]);
-					session.Close();
-				}
-			}
-			finally
-			{
-				ServerAgent.Finalise();
-				server.Stop();
-				Directory.Delete(folder, true);
-			}
+			Assert.Equal("OK", SessionTests.PrintThroughSession(Receipt, PrinterXml("COM44").OuterXml));
 			Assert.True(SpinWait.SpinUntil(() => printer_.Cuts == 1, 5000));
 			Assert.Equal(Receipt + ReceiptPrinter.CutLine, File.ReadAllText(file_));
 		}

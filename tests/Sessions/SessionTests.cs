@@ -56,6 +56,40 @@ namespace Galsabex.Payments.Tests.Sessions
 			Directory.Delete(folder_, true);
 		}
 
+		/// <summary>
+		/// Has a Terminal Server stand-in send one print-receipt through a ServerAgent session whose
+		/// default printer is the given default-printer element; returns the answer the server got.
+		/// </summary>
+		internal static string PrintThroughSession(string receipt, string defaultPrinter)
+		{
+			string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+			Directory.CreateDirectory(folder);
+			File.WriteAllText(Path.Combine(folder, "Sale.xml"), "<script><print-receipt name='Print'><receipt-data>" + receipt + "</receipt-data></print-receipt></script>");
+			TerminalServer server = new TerminalServer(folder, "T01");
+			server.Start(0);
+			XmlDocument config = new XmlDocument();
+			config.LoadXml("<poslib-config><vts><host>127.0.0.1</host><port>" + server.Port + "</port></vts><dialogs/>" + defaultPrinter + "</poslib-config>");
+			ServerAgent.Initialise(config.DocumentElement);
+			try
+			{
+				using (ITerminalSession session = ServerAgent.CreateSession())
+				{
+					Assert.True(session.Open("T01", "LANE1"));
+					NameValueCollection args = new NameValueCollection();
+					args.Add("Function", "Sale");
+					string answer = session.ExecuteFunction(args).ReturnValues["Print"];
+					session.Close();
+					return answer;
+				}
+			}
+			finally
+			{
+				ServerAgent.Finalise();
+				server.Stop();
+				Directory.Delete(folder, true);
+			}
+		}
+
 		static NameValueCollection Args(string function)
 		{
 			NameValueCollection args = new NameValueCollection();
