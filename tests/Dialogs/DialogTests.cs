@@ -61,7 +61,7 @@ namespace Galsabex.Payments.Tests.Dialogs
 			}
 		}
 
-		static List<T> Find<T>(Control root) where T : Control
+		internal static List<T> Find<T>(Control root) where T : Control
 		{
 			List<T> found = new List<T>();
 			foreach (Control child in root.Controls)

@@ -8,6 +8,7 @@ using System.Threading;
 using System.Windows.Forms;
 using System.Xml;
 using Galsabex.Payments.Stubs;
+using Galsabex.Payments.Tests.Dialogs;
 using Galsabex.Payments.VTS.R100.Client.POSLib32;
 using Galsabex.Payments.VTS.R100.Client.POSLib32.Forms.Standard;
 using Galsabex.Payments.VTS.R100.Client.POSLibCommon;
@@ -212,19 +213,7 @@ namespace Galsabex.Payments.Tests.Sessions
 
 		static void Press(Control form, string text)
 		{
-			Find<Button>(form).Single(b => b.Text == text).PerformClick();
-		}
-
-		static List<T> Find<T>(Control root) where T : Control
-		{
-			List<T> found = new List<T>();
-			foreach (Control child in root.Controls)
-			{
-				if (child is T)
-					found.Add((T)child);
-				found.AddRange(Find<T>(child));
-			}
-			return found;
+			DialogTests.Find<Button>(form).Single(b => b.Text == text).PerformClick();
 		}
 
 		[Fact]
@@ -238,7 +227,7 @@ namespace Galsabex.Payments.Tests.Sessions
 				session.BeginExecuteFunction(Args("Dialogs"), r => { result = r; done.Set(); });
 				Operate(f =>
 				{
-					typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Find<ClickableLabel>(f).Single(l => l.Text == "Savings"), new object[] { EventArgs.Empty });
+					typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(DialogTests.Find<ClickableLabel>(f).Single(l => l.Text == "Savings"), new object[] { EventArgs.Empty });
 					Press(f, "OK");
 				}, f => Press(f, "No"), f => Press(f, "OK"), f => Press(f, "Cancel"), f => Press(f, "OK"));
 				Assert.True(done.WaitOne(20000));
