@@ -88,6 +88,20 @@ namespace Galsabex.Payments.Tests.Logging
 		}
 
 		[Fact]
+		public void FileAppenderReopenedKeepsItsFirstEvent()
+		{
+			FileAppender appender = new FileAppender(NewDir(), "reopen");
+			Logger logger = new Logger("Tests.Reopen");
+			appender.Open();
+			logger.LogInfo("six");
+			appender.Close();
+			appender.Open();
+			logger.LogInfo("seven");
+			appender.Close();
+			Assert.Contains("Tests.Reopen, seven", File.ReadAllText(appender.LogFilePath(DateTime.Now)));
+		}
+
+		[Fact]
 		public void SocketLoggerWritesEachClientToItsOwnFile()
 		{
 			string dir = NewDir();
@@ -174,6 +188,40 @@ namespace Galsabex.Payments.Tests.Logging
 				}
 				WaitFor(() => server.Active == 0);
 				Assert.Equal(0, server.Active);
+			}
+			finally
+			{
+				server.Close();
+			}
+		}
+
+		[Fact]
+		public void SocketLoggerHandsTheFileToAReconnectingClient()
+		{
+			string dir = NewDir();
+			int port = FreePort();
+			SocketLogger server = new SocketLogger(dir, port);
+			server.Open();
+			string path = Path.Combine(dir, "shared_127.0.0.1_" + DateTime.Now.ToString("yyyy-MM-dd") + ".txt");
+			try
+			{
+				// The older connection is still open when the newer one sends the same file name.
+				using (TcpClient older = new TcpClient("127.0.0.1", port))
+				using (TcpClient newer = new TcpClient("127.0.0.1", port))
+				{
+					foreach (TcpClient client in new TcpClient[] { older, newer })
+					{
+						string name = client == older ? "older" : "newer";
+						for (int i = 0; i < 20; i++)
+						{
+							byte[] frame = EventMessage.MakeRawMsg("shared", new SimpleEvent(DateTime.Now, EventType.Operation, EventLevel.Info, "Tests.Shared", name + i).ToBytes().Bytes);
+							client.GetStream().Write(frame, 0, frame.Length);
+						}
+						WaitForLines(path, name + "19");
+					}
+					Assert.Equal(Enumerable.Range(0, 20).Select(i => "Tests.Shared, newer" + i), Messages(WaitForLines(path, "newer19"), "Tests.Shared, newer"));
+					Assert.Equal(1, server.Active);
+				}
 			}
 			finally
 			{

@@ -1,6 +1,7 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using Galsabex.Payments.Core;
 using Galsabex.Payments.Core.Messaging;
 using Galsabex.Payments.Core.Messaging.VMP;
@@ -89,6 +90,59 @@ namespace Galsabex.Payments.Tests.Messaging
 				Assert.InRange(DateTime.Now - start, TimeSpan.FromSeconds(0.9), TimeSpan.FromSeconds(4));
 				Assert.False(client.TestRoute(VMPFormat.ETSL_v600, Request, TimeSpan.FromSeconds(1)));
 			}
+		}
+
+		[Fact]
+		public void EventsWithoutAckEndAtTheTimeout()
+		{
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			// The host sends an event every 0.2 s for 6 s and never the request's ACK.
+			Thread host = new Thread(() =>
+			{
+				try
+				{
+					using (TcpClient peer = listener.AcceptTcpClient())
+					{
+						VMPHeader header = new VMPHeader();
+						header.Type = VMPMessageType.Event;
+						byte[] bytes = header.WriteToBuffer().Bytes;
+						for (int i = 0; i < 30; i++)
+						{
+							peer.GetStream().Write(bytes, 0, bytes.Length);
+							Thread.Sleep(200);
+						}
+					}
+				}
+				catch (Exception)
+				{}
+			});
+			host.Start();
+			using (VMPClient client = new VMPClient("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port, true))
+			{
+				client.AckTimeout = TimeSpan.FromSeconds(0.5);
+				DateTime start = DateTime.Now;
+				Assert.Equal(ClientResultType.ResponseTimeout, client.SendRequestEx(1, VMPFormat.ETSL_v600, Request, TimeSpan.FromSeconds(2)).Result);
+				Assert.InRange(DateTime.Now - start, TimeSpan.FromSeconds(1.9), TimeSpan.FromSeconds(3.5));
+			}
+			listener.Stop();
+		}
+
+		[Fact]
+		public void ReadOfBytesArrivingInPiecesWaitsTheWholeTimeout()
+		{
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			using (TcpClient client = new TcpClient("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port))
+			using (TcpClient peer = listener.AcceptTcpClient())
+			using (StreamStack stream = new StreamStack(new StreamConvertor(client.GetStream())))
+			{
+				Thread writer = new Thread(() => { for (int i = 0; i < 5; i++) { peer.GetStream().WriteByte((byte)i); Thread.Sleep(700); } });
+				writer.Start();
+				Assert.Equal(5, stream.Read(new ByteArray(5, 0), 0, 5, 5, TimeSpan.FromSeconds(4)));
+				writer.Join();
+			}
+			listener.Stop();
 		}
 
 		[Fact]

@@ -112,6 +112,7 @@ namespace Galsabex.Payments.Core.Logging
 				writer_.Close();
 				writer_ = null;
 			}
+			currentPath_ = "";
 		}
 
 		public override void Append(Event theEvent)

@@ -723,6 +723,10 @@ namespace Galsabex.Payments.Core.Logging
 					// file stays inside logDirectory_.
 					fullLogName_ = CleanFilename(string.Format("{0}_{1}", currentBaseLogName_, connectionID_));
 
+					// register again under the file name, so an older logger for the same file is closed first
+					RemoveFromRegistry();
+					registry_.Add(this);
+
 					// open a new appender
 					localAppender_ = new CustomFileAppender(logDirectory_, fullLogName_, initialMessage_);
 					localAppender_.Open();

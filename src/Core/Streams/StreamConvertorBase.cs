@@ -97,8 +97,10 @@ namespace Galsabex.Payments.Core.Streams
                 {
                     while(bytesRead < minCount && !failed)
                     {
-                        // recalc the read timeout
-                        timeout -= DateTime.Now - start;
+                        // recalc the read timeout: only the time since the last pass is taken off
+                        DateTime now = DateTime.Now;
+                        timeout -= now - start;
+                        start = now;
                         // A zero timeout still makes one attempt; a negative remainder ends the
                         // loop with whatever has been read so far.
                         if (timeout >= TimeSpan.Zero)

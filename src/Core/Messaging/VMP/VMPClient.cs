@@ -649,6 +649,10 @@ namespace Galsabex.Payments.Core.Messaging.VMP
 				// missing ACK ends the wait after about 5 s.
 				if (verifyThenIgnore && (timeout > originalAckTimeout))
 				{
+					// Events that keep arriving without the ACK still end the wait when the
+					// overall budget is spent.
+					if (remainingTime < TimeSpan.Zero)
+						headerClientResult = new ClientResult(ClientResultType.ResponseTimeout, null);
 					remainingTime = originalAckTimeout;
 				}
 				else if (remainingTime < TimeSpan.Zero)
