@@ -1,12 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Drawing;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Windows.Forms;
 using System.Xml;
 using Galsabex.Payments.VTS.R100.Client.POSLib32;
+using Galsabex.Payments.VTS.R100.Client.POSLib32.AutoConfig.Forms;
 using Galsabex.Payments.VTS.R100.Client.POSLib32.Forms.Management;
 using Galsabex.Payments.VTS.R100.Client.POSLibCommon;
 using Galsabex.Payments.VTS.R100.Common.Config;
@@ -111,6 +113,49 @@ namespace Galsabex.Payments.Tests.Config
 		static T Find<T>(Form form, string name) where T : Control
 		{
 			return (T)form.Controls.Find(name, true)[0];
+		}
+
+		[Fact]
+		public void WizardFormIsScaledOnceAndCentredOnTheScreen()
+		{
+			// The operator notes where the Terminal Server form is shown, then cancels the wizard.
+			Rectangle shown = Rectangle.Empty;
+			Timer operatorTimer = new Timer();
+			operatorTimer.Interval = 50;
+			operatorTimer.Tick += delegate
+			{
+				foreach (Form form in Application.OpenForms)
+				{
+					if (form is TerminalServerForm && form.Visible)
+					{
+						shown = form.Bounds;
+						form.DialogResult = DialogResult.Cancel;
+						break;
+					}
+				}
+			};
+			operatorTimer.Start();
+			try
+			{
+				// 1.5 is the scale the wizard starts with.
+				Rectangle[] bounds = new Rectangle[2];
+				double[] scaling = { 1.0, 1.5 };
+				for (int i = 0; i < scaling.Length; i++)
+				{
+					ServerAgentConfig config = new ServerAgentConfig();
+					config.DialogScalingFactor = scaling[i];
+					Assert.Null(ServerAgentAutoConfigWizard.Execute(config, ConfigurationDefaults.Dialog | ConfigurationDefaults.Printer));
+					bounds[i] = shown;
+				}
+				Rectangle area = Screen.PrimaryScreen.WorkingArea;
+				Assert.InRange(bounds[1].Width / (double)bounds[0].Width, 1.4, 1.6);
+				Assert.True(area.Contains(bounds[1]));
+				Assert.InRange(bounds[1].X + bounds[1].Width / 2 - (area.X + area.Width / 2), -2, 2);
+			}
+			finally
+			{
+				operatorTimer.Dispose();
+			}
 		}
 
 		[Fact]

@@ -62,7 +62,7 @@ namespace Galsabex.Payments.Tests.Printing
 		}
 
 		[Fact]
-		public void StoppedPrinterDoesNotPrint()
+		public void StoppedPrinterDoesNotPrintAndKeepsNothingForTheNextPrint()
 		{
 			WindowsPrinter printer = new WindowsPrinter(new WindowsPrinterConfig { PrinterName = "PDF" });
 			Run("cupsdisable", "PDF");
@@ -76,6 +76,9 @@ namespace Galsabex.Payments.Tests.Printing
 			{
 				Run("cupsenable", "PDF");
 			}
+			string[] before = Pdfs();
+			Assert.True(printer.Print("SECOND RECEIPT"));
+			Assert.Equal("SECOND RECEIPT", string.Join(" ", Printed(before, null).Select(w => w.Groups[4].Value)));
 		}
 
 		[Fact]

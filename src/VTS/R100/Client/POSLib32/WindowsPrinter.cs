@@ -388,6 +388,13 @@ namespace Galsabex.Payments.VTS.R100.Client.POSLib32
                         Galsabex.Payments.VTS.R100.Common.Logging.LogMsg.Create( x ) ) );
             }
 
+            // A failed print leaves nothing of its text queued for the next one...
+            if ( !printStatus )
+            {
+                items_.Clear();
+                reader_ = null;
+            }
+
             return printStatus;
         }
 

@@ -148,16 +148,26 @@ namespace Galsabex.Payments.VTS.R100.Client.POSLib32.Forms.Management
 		}
 
 		/// <summary>
-		/// Scale the form, its controls and their fonts by the scaling factor.
+		/// Scale the form, its controls and their fonts by the scaling factor. A form that scales
+		/// itself by its font (AutoScaleBaseSize) is scaled here by its scaled font instead of
+		/// again when it loads, so it is scaled once and its size is final before it is placed.
 		/// </summary>
 		public static void ScaleForm(Form form)
 		{
 			float factor = (float)scalingFactor_;
 			if (factor != 1.0f)
-			{
 				ScaleFont(form, factor);
-				form.Scale(new SizeF(factor, factor));
+			SizeF scale = new SizeF(factor, factor);
+#pragma warning disable 618
+			if (form.AutoScale)
+			{
+				SizeF font = Form.GetAutoScaleSize(form.Font);
+				scale = new SizeF((float)Math.Round(font.Width) / form.AutoScaleBaseSize.Width, (float)Math.Round(font.Height) / form.AutoScaleBaseSize.Height);
+				form.AutoScale = false;
 			}
+#pragma warning restore 618
+			if (scale != new SizeF(1.0f, 1.0f))
+				form.Scale(scale);
 		}
 
 		/// <summary>
@@ -368,13 +378,16 @@ namespace Galsabex.Payments.VTS.R100.Client.POSLib32.Forms.Management
 			}
 		}
 
+		/// <summary>
+		/// Children first: a child using its parent's font gets it scaled once, not twice.
+		/// </summary>
 		private static void ScaleFont(Control control, float factor)
 		{
-			control.Font = new Font(control.Font.FontFamily, control.Font.Size * factor, control.Font.Style);
 			foreach (Control child in control.Controls)
 			{
 				ScaleFont(child, factor);
 			}
+			control.Font = new Font(control.Font.FontFamily, control.Font.Size * factor, control.Font.Style);
 		}
 
 		/// <summary>
