@@ -646,13 +646,10 @@ namespace Galsabex.Payments.Core.Messaging.VMP
 
 				// Until the ACK arrives, the header wait is the ACK timeout rather than the
 				// overall remaining time. If the timeout is 30 s and the ACK timeout is 5 s, a
-				// missing ACK ends the wait after about 5 s.
-				if (verifyThenIgnore && (timeout > originalAckTimeout))
+				// missing ACK ends the wait after about 5 s. Once the overall budget is spent the
+				// wait ends too, even while events keep arriving without the ACK.
+				if (verifyThenIgnore && (timeout > originalAckTimeout) && (remainingTime >= TimeSpan.Zero))
 				{
-					// Events that keep arriving without the ACK still end the wait when the
-					// overall budget is spent.
-					if (remainingTime < TimeSpan.Zero)
-						headerClientResult = new ClientResult(ClientResultType.ResponseTimeout, null);
 					remainingTime = originalAckTimeout;
 				}
 				else if (remainingTime < TimeSpan.Zero)
