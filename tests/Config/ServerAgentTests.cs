@@ -110,9 +110,34 @@ namespace Galsabex.Payments.Tests.Config
 			Assert.IsType<FilePrinterConfig>(config.PrinterConfig);
 		}
 
-		static T Find<T>(Form form, string name) where T : Control
+		internal static T Find<T>(Form form, string name) where T : Control
 		{
 			return (T)form.Controls.Find(name, true)[0];
+		}
+
+		/// <summary>
+		/// The operator: every 50 ms it answers the first visible modal form that it has not
+		/// answered yet. Dispose the timer to stop it.
+		/// </summary>
+		internal static Timer StartOperator(Action<Form> answer)
+		{
+			List<Form> answered = new List<Form>();
+			Timer operatorTimer = new Timer();
+			operatorTimer.Interval = 50;
+			operatorTimer.Tick += delegate
+			{
+				foreach (Form form in Application.OpenForms)
+				{
+					if (form.Modal && form.Visible && !answered.Contains(form))
+					{
+						answered.Add(form);
+						answer(form);
+						break;
+					}
+				}
+			};
+			operatorTimer.Start();
+			return operatorTimer;
 		}
 
 		[Fact]
@@ -120,21 +145,12 @@ namespace Galsabex.Payments.Tests.Config
 		{
 			// The operator notes where the Terminal Server form is shown, then cancels the wizard.
 			Rectangle shown = Rectangle.Empty;
-			Timer operatorTimer = new Timer();
-			operatorTimer.Interval = 50;
-			operatorTimer.Tick += delegate
+			Timer operatorTimer = StartOperator(form =>
 			{
-				foreach (Form form in Application.OpenForms)
-				{
-					if (form is TerminalServerForm && form.Visible)
-					{
-						shown = form.Bounds;
-						form.DialogResult = DialogResult.Cancel;
-						break;
-					}
-				}
-			};
-			operatorTimer.Start();
+				if (form is TerminalServerForm)
+					shown = form.Bounds;
+				form.DialogResult = DialogResult.Cancel;
+			});
 			try
 			{
 				// 1.5 is the scale the wizard starts with.
@@ -163,56 +179,42 @@ namespace Galsabex.Payments.Tests.Config
 		{
 			TcpListener server = new TcpListener(IPAddress.Loopback, 0);
 			server.Start();
-			TcpListener closed = new TcpListener(IPAddress.Loopback, 0);
-			closed.Start();
-			int closedPort = ((IPEndPoint)closed.LocalEndpoint).Port;
-			closed.Stop();
+			int closedPort = Logging.LoggingTests.FreePort();
 
 			// The operator answers each modal form on top; a form not in the script is cancelled.
 			List<string> steps = new List<string>();
-			List<Form> answered = new List<Form>();
-			Timer operatorTimer = new Timer();
-			operatorTimer.Interval = 50;
-			operatorTimer.Tick += delegate
+			Timer operatorTimer = StartOperator(form =>
 			{
-				foreach (Form form in Application.OpenForms)
+				string step = form.GetType().Name;
+				steps.Add(step);
+				string button = "continueBtn";
+				if (step == "DialogParameters" && steps.Count == 1)
 				{
-					if (!form.Modal || !form.Visible || answered.Contains(form))
-						continue;
-					answered.Add(form);
-					string step = form.GetType().Name;
-					steps.Add(step);
-					string button = "continueBtn";
-					if (step == "DialogParameters" && steps.Count == 1)
-					{
-						Find<TextBox>(form, "scaling").Text = "1.25";
-						Find<CheckBox>(form, "touchscreen").Checked = true;
-						Find<CheckBox>(form, "forceFocus").Checked = false;
-						Find<Button>(form, "xPosNext").PerformClick();
-						Find<Button>(form, "yPosPrevious").PerformClick();
-						button = "tryBtn";
-					}
-					else if (step == "DialogParameters")
-						steps.Add(Find<TextBox>(form, "scaling").Text);
-					else if (step == "TerminalServerForm")
-						Find<TextBox>(form, "port").Text = Convert.ToString(steps.Contains("TerminalServerCheckError") ? ((IPEndPoint)server.LocalEndpoint).Port : closedPort);
-					else if (step == "TerminalServerCheckError")
-						button = "okBtn";
-					else if (step == "WindowsPrinterParameters")
-						Find<TextBox>(form, "topMargin").Text = "10";
-					else if (step == "PrintTestPageQuery")
-						button = "noBtn";
-					else if (step != "PrinterSelection")
-						button = null;
-
-					if (button != null)
-						Find<Button>(form, button).PerformClick();
-					else
-						form.DialogResult = DialogResult.Cancel;
-					break;
+					Find<TextBox>(form, "scaling").Text = "1.25";
+					Find<CheckBox>(form, "touchscreen").Checked = true;
+					Find<CheckBox>(form, "forceFocus").Checked = false;
+					Find<Button>(form, "xPosNext").PerformClick();
+					Find<Button>(form, "yPosPrevious").PerformClick();
+					button = "tryBtn";
 				}
-			};
-			operatorTimer.Start();
+				else if (step == "DialogParameters")
+					steps.Add(Find<TextBox>(form, "scaling").Text);
+				else if (step == "TerminalServerForm")
+					Find<TextBox>(form, "port").Text = Convert.ToString(steps.Contains("TerminalServerCheckError") ? ((IPEndPoint)server.LocalEndpoint).Port : closedPort);
+				else if (step == "TerminalServerCheckError")
+					button = "okBtn";
+				else if (step == "WindowsPrinterParameters")
+					Find<TextBox>(form, "topMargin").Text = "10";
+				else if (step == "PrintTestPageQuery")
+					button = "noBtn";
+				else if (step != "PrinterSelection")
+					button = null;
+
+				if (button != null)
+					Find<Button>(form, button).PerformClick();
+				else
+					form.DialogResult = DialogResult.Cancel;
+			});
 			try
 			{
 				ServerAgent.Initialise(app_, null, true);

@@ -267,7 +267,7 @@ namespace Galsabex.Payments.Tests.Logging
 			}
 		}
 
-		static int FreePort()
+		internal static int FreePort()
 		{
 			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
 			listener.Start();

@@ -148,11 +148,7 @@ namespace Galsabex.Payments.Tests.Messaging
 		[Fact]
 		public void NothingListeningGivesNoConnection()
 		{
-			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-			listener.Stop();
-			using (VMPClient client = new VMPClient("127.0.0.1", port))
+			using (VMPClient client = new VMPClient("127.0.0.1", Logging.LoggingTests.FreePort()))
 			{
 				Assert.False(client.Connect());
 				Assert.Equal(ClientResultType.NoConnection, client.SendRequestEx(1, VMPFormat.ETSL_v600, Request, Timeout).Result);

@@ -8,6 +8,7 @@ using System.Threading;
 using System.Windows.Forms;
 using System.Xml;
 using Galsabex.Payments.Stubs;
+using Galsabex.Payments.Tests.Config;
 using Galsabex.Payments.Tests.Sessions;
 using Galsabex.Payments.VTS.R100.Client.POSLib32;
 using Galsabex.Payments.VTS.R100.Client.POSLib32.AutoConfig.Forms;
@@ -104,35 +105,25 @@ namespace Galsabex.Payments.Tests.Printing
 			// The operator picks a Windows printer, then PDF from the installed printers, asks for the
 			// test page and says it printed well.
 			string[] listed = null;
-			System.Windows.Forms.Timer operatorTimer = new System.Windows.Forms.Timer();
-			operatorTimer.Interval = 50;
-			operatorTimer.Tick += delegate
-			{
-				foreach (Form form in Application.OpenForms)
-				{
-					if (!form.Modal || !form.Visible || form.Tag != null)
-						continue;
-					form.Tag = "answered";
-					string button = "yesBtn";
-					if (form is PrinterSelection)
-					{
-						((RadioButton)form.Controls.Find("windowsPrinter", true)[0]).Checked = true;
-						button = "continueBtn";
-					}
-					else if (form is WindowsPrinterParameters)
-					{
-						ComboBox installed = (ComboBox)form.Controls.Find("installedPrinters", true)[0];
-						listed = installed.Items.Cast<string>().ToArray();
-						((RadioButton)form.Controls.Find("selectPrinter", true)[0]).Checked = true;
-						installed.SelectedItem = "PDF";
-						button = "continueBtn";
-					}
-					((Button)form.Controls.Find(button, true)[0]).PerformClick();
-					break;
-				}
-			};
 			string[] before = Pdfs();
-			operatorTimer.Start();
+			System.Windows.Forms.Timer operatorTimer = ServerAgentTests.StartOperator(form =>
+			{
+				string button = "yesBtn";
+				if (form is PrinterSelection)
+				{
+					ServerAgentTests.Find<RadioButton>(form, "windowsPrinter").Checked = true;
+					button = "continueBtn";
+				}
+				else if (form is WindowsPrinterParameters)
+				{
+					ComboBox installed = ServerAgentTests.Find<ComboBox>(form, "installedPrinters");
+					listed = installed.Items.Cast<string>().ToArray();
+					ServerAgentTests.Find<RadioButton>(form, "selectPrinter").Checked = true;
+					installed.SelectedItem = "PDF";
+					button = "continueBtn";
+				}
+				ServerAgentTests.Find<Button>(form, button).PerformClick();
+			});
 			try
 			{
 				ServerAgentConfig config = ServerAgentAutoConfigWizard.Execute(new ServerAgentConfig(), ConfigurationDefaults.Dialog | ConfigurationDefaults.TerminalServer);
