@@ -7,6 +7,7 @@ using System.Xml;
 using Galsabex.Payments.Core;
 using Galsabex.Payments.Core.Serial;
 using Galsabex.Payments.Stubs;
+using Galsabex.Payments.Tests.Config;
 using Galsabex.Payments.Tests.Sessions;
 using Galsabex.Payments.VTS.R100.Client.POSLib32;
 using Galsabex.Payments.VTS.R100.Client.POSLib32.AutoConfig.Forms;
@@ -118,43 +119,28 @@ namespace Galsabex.Payments.Tests.Serial
 			Assert.Equal(Receipt + ReceiptPrinter.CutLine, File.ReadAllText(file_));
 		}
 
-		private static T Find<T>(Form form, string name) where T : Control
-		{
-			return (T)form.Controls.Find(name, true)[0];
-		}
-
 		[Fact]
 		public void WizardPrintsItsTestPageOnTheSerialPrinter()
 		{
 			MapPort("COM45");
 			// The operator picks the serial printer, port COM45 and the TM-T88 model, asks for the
 			// test page and says it printed well.
-			System.Windows.Forms.Timer operatorTimer = new System.Windows.Forms.Timer();
-			operatorTimer.Interval = 50;
-			operatorTimer.Tick += delegate
+			System.Windows.Forms.Timer operatorTimer = ServerAgentTests.StartOperator(form =>
 			{
-				foreach (Form form in Application.OpenForms)
+				string button = "yesBtn";
+				if (form is PrinterSelection)
 				{
-					if (!form.Modal || !form.Visible || form.Tag != null)
-						continue;
-					form.Tag = "answered";
-					string button = "yesBtn";
-					if (form is PrinterSelection)
-					{
-						Find<RadioButton>(form, "serialPrinter").Checked = true;
-						button = "continueBtn";
-					}
-					else if (form is SerialPrinterParameters)
-					{
-						Find<TextBox>(form, "comPort").Text = "COM45";
-						Find<ComboBox>(form, "printerModel").SelectedIndex = 1;
-						button = "continueBtn";
-					}
-					Find<Button>(form, button).PerformClick();
-					break;
+					ServerAgentTests.Find<RadioButton>(form, "serialPrinter").Checked = true;
+					button = "continueBtn";
 				}
-			};
-			operatorTimer.Start();
+				else if (form is SerialPrinterParameters)
+				{
+					ServerAgentTests.Find<TextBox>(form, "comPort").Text = "COM45";
+					ServerAgentTests.Find<ComboBox>(form, "printerModel").SelectedIndex = 1;
+					button = "continueBtn";
+				}
+				ServerAgentTests.Find<Button>(form, button).PerformClick();
+			});
 			try
 			{
 				ServerAgentConfig config = ServerAgentAutoConfigWizard.Execute(new ServerAgentConfig(), ConfigurationDefaults.Dialog | ConfigurationDefaults.TerminalServer);
