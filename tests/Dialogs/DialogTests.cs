@@ -216,5 +216,35 @@ namespace Galsabex.Payments.Tests.Dialogs
 			DialogHandler handler = new DialogHandler();
 			AssertResult(Run(Request("list-dialog", "Abort me", items), f => ThreadPool.QueueUserWorkItem(s => handler.OnCancelDialog()), handler), "#ABORTED");
 		}
+
+		[Fact]
+		public void CancelAbortsOnlyTheRunningDialog()
+		{
+			DialogHandler handler = new DialogHandler();
+			try
+			{
+				List<string> codes = new List<string>();
+				CountdownEvent done = new CountdownEvent(2);
+				foreach (string prompt in new[] { "First", "Queued" })
+					handler.BeginExecuteDialog(((VTSLinkDialogRequest)VTSLinkMessage.CreateMessage(Request("list-dialog", prompt, "<items><item>A</item></items>"))).CreateDialog(), r => { codes.Add(r.ResultCode); done.Signal(); });
+				foreach (string prompt in new[] { "First", "Queued" })
+				{
+					BlankForm form = null;
+					for (int i = 0; i < 200 && form == null; i++, Thread.Sleep(50))
+						form = Application.OpenForms.OfType<BlankForm>().FirstOrDefault(f => f.Visible && f.IsHandleCreated && Find<Label>(f).Any(l => l.Text == prompt));
+					Assert.NotNull(form);
+					if (prompt == "First")
+						handler.OnCancelDialog();
+					else
+						form.Invoke(new MethodInvoker(() => Button(form, "Cancel").PerformClick()));
+				}
+				Assert.True(done.Wait(10000));
+				Assert.Equal(new[] { "#ABORTED", DialogManager.CancelCode }, codes);
+			}
+			finally
+			{
+				handler.Dispose();
+			}
+		}
 	}
 }

@@ -145,6 +145,9 @@ namespace Galsabex.Payments.VTS.R100.Client.POSLib32.DefaultHandlers
 					try
 					{
 						enabled = DialogManager.Enabled;
+						// A cancel ends only this dialog, so one queued behind it runs and reports
+						// its own result.
+						DialogManager.Enabled = true;
 					}
 					catch( Exception e )
 					{
