@@ -7,11 +7,13 @@ using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using System.Xml;
+using Galsabex.Payments.Core.Net.TCP;
 using Galsabex.Payments.Stubs;
 using Galsabex.Payments.Tests.Dialogs;
 using Galsabex.Payments.VTS.R100.Client.POSLib32;
 using Galsabex.Payments.VTS.R100.Client.POSLib32.Forms.Standard;
 using Galsabex.Payments.VTS.R100.Client.POSLibCommon;
+using Galsabex.Payments.VTS.R100.Client.POSLibCommon.Internal;
 using Galsabex.Payments.VTS.R100.POSTypes;
 using Xunit;
 
@@ -184,6 +186,32 @@ namespace Galsabex.Payments.Tests.Sessions
 				session.Interrupt();
 				Assert.False(session.IsOpen);
 				Assert.True(session.Open("T01", "LANE1"));
+			}
+		}
+
+		[Fact]
+		public void FailedSendClosesTheSessionAndLeavesResultsAlone()
+		{
+			// The session's link is swapped for one that is not connected, so the next send fails:
+			// after a polled call has answered, and while one is still running.
+			FieldInfo socket = typeof(TerminalSessionBase).GetField("clientSocket_", BindingFlags.Instance | BindingFlags.NonPublic);
+			foreach (string function in new[] { "Sale", "Slow" })
+			{
+				using (ITerminalSession session = ServerAgent.CreateSession())
+				{
+					Assert.True(session.Open("T01", "LANE1"));
+					int handle = session.BeginExecuteFunction(Args(function));
+					ExecuteFunctionResult polled = null;
+					for (int i = 0; i < 100 && polled == null && function == "Sale"; i++, Thread.Sleep(100))
+						polled = session.GetFunctionResult(handle);
+					using ((TcpSocket)socket.GetValue(session))
+					{
+						socket.SetValue(session, new TcpSocket());
+						Assert.False(session.IsOpen);
+					}
+					if (function == "Sale")
+						Assert.Equal(RequestResult.OK, polled.RequestResult);
+				}
 			}
 		}
 

@@ -514,6 +514,7 @@ namespace Galsabex.Payments.VTS.R100.Client.POSLibCommon.Internal
 						{
 							logger_.LogError("Unable to start a new receive thread - {0}", ex.Message);
 							CloseSocket();
+							result = false;
 						}
 					}
 					catch (Exception ex)
@@ -975,14 +976,12 @@ namespace Galsabex.Payments.VTS.R100.Client.POSLibCommon.Internal
 							catch (System.IO.IOException e)
 							{
 								logger_.LogError("Unable to send message - '{0}'", e.Message);
-								// Errors are recorded on executionResult_, which the polled path
-								// may set to null. Any throw here is caught by the caller's catch.
-								executionResult_.RequestResult = RequestResult.NoConnection;
+								// The failure is returned, and clears isOpen_ below; the result of
+								// a polled function, stored or still to come, is not touched.
 							}
 							catch (Exception e)
 							{
 								logger_.LogError("Unable to send message - '{0}'", e.Message);
-								executionResult_.RequestResult = RequestResult.GeneralFailure;
 							}
 						}
 					}
