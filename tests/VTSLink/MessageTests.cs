@@ -1,5 +1,8 @@
 using System;
+using System.Globalization;
+using System.Linq;
 using System.Text;
+using System.Threading;
 using Galsabex.Payments.Core;
 using Galsabex.Payments.VTS.R100.POSTypes;
 using Galsabex.Payments.VTS.R100.VTSLinkRenderer11;
@@ -78,6 +81,29 @@ namespace Galsabex.Payments.Tests.VTSLink
 			Assert.Equal(new object[] { "100", "20271231" }, result.Result.ResultData.ToArray());
 			VTSLinkPrintReceiptRequest print = (VTSLinkPrintReceiptRequest)RoundTrip(VTSLinkMessage.CreateMessage(Messages[8]));
 			Assert.Equal(ReceiptType.Merchant, print.ReceiptType);
+		}
+
+		[Fact]
+		public void FractionalSecondsUseAPointInAnyCulture()
+		{
+			CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+			Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				// The dialogs, with timeouts of n.5 seconds and the message dialog's 0.5 s beep interval.
+				foreach (string xml in Messages.Skip(12).Take(5))
+				{
+					VTSLinkDialogRequest dialog = (VTSLinkDialogRequest)RoundTrip(VTSLinkMessage.CreateMessage(xml.Replace("</timeout>", ".5</timeout>")));
+					Assert.Equal(0.5, dialog.CreateDialog().Timeout.TotalSeconds % 1);
+					Assert.Contains(".5</timeout>", dialog.ToXml());
+				}
+				Assert.Equal(TimeSpan.FromSeconds(0.5), ((VTSLinkShowMessageDialogRequest)RoundTrip(VTSLinkMessage.CreateMessage(Messages[12]))).Beep.BeepInterval);
+				Assert.Equal(TimeSpan.FromSeconds(2.5), ((VTSLinkPingRequest)RoundTrip(VTSLinkMessage.CreateMessage(Messages[4].Replace(">10<", ">2.5<")))).Lifetime);
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentCulture = culture;
+			}
 		}
 
 		[Fact]

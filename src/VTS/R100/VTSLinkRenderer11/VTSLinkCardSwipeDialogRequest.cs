@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml;
 using Galsabex.Payments.Core.DeviceIndependent;
 using Galsabex.Payments.VTS.R100.POSTypes;
@@ -79,7 +80,7 @@ namespace Galsabex.Payments.VTS.R100.VTSLinkRenderer11 {
 					this.beepInfo_ = bi;
 				string timeout = child["timeout"].InnerText;
 				// The timeout is read as seconds; "30" gives 30 s.
-				this.timeOut_ = TimeSpan.FromSeconds(Double.Parse(timeout));
+				this.timeOut_ = TimeSpan.FromSeconds(Double.Parse(timeout, CultureInfo.InvariantCulture));
 			}
 			catch
 			{
@@ -102,7 +103,7 @@ namespace Galsabex.Payments.VTS.R100.VTSLinkRenderer11 {
 			message += "<allow-man-PAN>" + this.allowManPAN_ + "</allow-man-PAN>";
 			AddBeepInfoToXml(ref message, beepInfo_);
 			
-			message += "<timeout>" + this.timeOut_.TotalSeconds + "</timeout></card-swipe-dialog>";
+			message += "<timeout>" + this.timeOut_.TotalSeconds.ToString(CultureInfo.InvariantCulture) + "</timeout></card-swipe-dialog>";
 
 			return GenerateRequestWrapper(message);
 		}

@@ -1,6 +1,7 @@
 using System;
 using System.Xml;
 using System.Collections;
+using System.Globalization;
 using Galsabex.Payments.Core.DeviceIndependent;
 using Galsabex.Payments.VTS.R100.POSTypes;
 using VTSEnum = Galsabex.Payments.Core.DeviceIndependent.Enum;
@@ -93,7 +94,7 @@ namespace Galsabex.Payments.VTS.R100.VTSLinkRenderer11 {
 				if (bi != null)
 					this.beepInfo_ = bi;
 				string timeout = child["timeout"].InnerText;
-				this.timeOut_ = TimeSpan.FromSeconds(Double.Parse(timeout));
+				this.timeOut_ = TimeSpan.FromSeconds(Double.Parse(timeout, CultureInfo.InvariantCulture));
 			}
 			catch
 			{
@@ -138,7 +139,7 @@ namespace Galsabex.Payments.VTS.R100.VTSLinkRenderer11 {
 
 				AddBeepInfoToXml(ref message, beepInfo_);
 				
-				message += "<timeout>" + this.timeOut_.TotalSeconds + "</timeout></input-dialog>";
+				message += "<timeout>" + this.timeOut_.TotalSeconds.ToString(CultureInfo.InvariantCulture) + "</timeout></input-dialog>";
 
 				return GenerateRequestWrapper(message);
 			}

@@ -1,6 +1,7 @@
 using System;
 using System.Xml;
 using System.Collections;
+using System.Globalization;
 using Galsabex.Payments.Core.DeviceIndependent;
 using Galsabex.Payments.VTS.R100.POSTypes;
 
@@ -71,7 +72,7 @@ namespace Galsabex.Payments.VTS.R100.VTSLinkRenderer11 {
 				if (bi != null)
 					this.beepInfo_ = bi;
 				string timeout = child["timeout"].InnerText;
-				this.timeOut_ = TimeSpan.FromSeconds(Double.Parse(timeout));
+				this.timeOut_ = TimeSpan.FromSeconds(Double.Parse(timeout, CultureInfo.InvariantCulture));
 			}
 			catch
 			{
@@ -107,7 +108,7 @@ namespace Galsabex.Payments.VTS.R100.VTSLinkRenderer11 {
 			message += "<default-item>" + this.defaultItem_.ToString() + "</default-item>";
 			AddBeepInfoToXml(ref message, beepInfo_);
 				
-			message += "<timeout>" + this.timeOut_.TotalSeconds + "</timeout></list-dialog>";
+			message += "<timeout>" + this.timeOut_.TotalSeconds.ToString(CultureInfo.InvariantCulture) + "</timeout></list-dialog>";
 
 			return GenerateRequestWrapper(message);
 		}

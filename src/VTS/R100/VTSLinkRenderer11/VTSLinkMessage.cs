@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Text;
@@ -321,11 +322,11 @@ namespace Galsabex.Payments.VTS.R100.VTSLinkRenderer11
 			}
 			else if (span.Ticks > TimeSpan.MaxValue.Ticks - 10000000)
 			{	// Some APSs set the Value to TiimeSpan.MaxValues; Must adjust down so .NET 2.0 compact framework can JUST handle it
-				return TimeSpan.FromTicks(TimeSpan.MaxValue.Ticks - 10000000).TotalSeconds.ToString();		// This should leave 5e32 seconds!
+				return TimeSpan.FromTicks(TimeSpan.MaxValue.Ticks - 10000000).TotalSeconds.ToString(CultureInfo.InvariantCulture);		// This should leave 5e32 seconds!
 			}
 			else
 			{
-				return span.TotalSeconds.ToString();
+				return span.TotalSeconds.ToString(CultureInfo.InvariantCulture);
 			}
 		}
 
@@ -380,12 +381,12 @@ namespace Galsabex.Payments.VTS.R100.VTSLinkRenderer11
 				beepInfo = new Galsabex.Payments.VTS.R100.POSTypes.BeepInfo();
 				if (beepNode["initial-wait"] != null)
 				{
-					beepInfo.InitialWait = TimeSpan.FromSeconds(double.Parse(beepNode["initial-wait"].InnerText));
+					beepInfo.InitialWait = TimeSpan.FromSeconds(double.Parse(beepNode["initial-wait"].InnerText, CultureInfo.InvariantCulture));
 				}
 				beepInfo.NumBeeps = int.Parse(beepNode["count"].InnerText);
 				if (beepNode["interval"] != null)
 				{
-					beepInfo.BeepInterval = TimeSpan.FromSeconds(double.Parse(beepNode["interval"].InnerText));
+					beepInfo.BeepInterval = TimeSpan.FromSeconds(double.Parse(beepNode["interval"].InnerText, CultureInfo.InvariantCulture));
 				}
 			}
 			return beepInfo;

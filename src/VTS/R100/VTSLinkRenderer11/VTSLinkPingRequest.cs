@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml;
 using Galsabex.Payments.Core.DeviceIndependent;
 
@@ -38,10 +39,9 @@ namespace Galsabex.Payments.VTS.R100.VTSLinkRenderer11
 			XmlNode lifetimeNode = pingNode[ "lifetime" ];
 			if( lifetimeNode != null )
 			{
-				// The lifetime is in seconds and may have a fraction. Double.Parse uses the
-				// current culture, so a decimal separator can be read differently on different
-				// machines.
-				lifetime_ = TimeSpan.FromSeconds( Double.Parse( lifetimeNode.InnerText ) );
+				// The lifetime is in seconds and may have a fraction, written with a point in any
+				// culture.
+				lifetime_ = TimeSpan.FromSeconds( Double.Parse( lifetimeNode.InnerText, CultureInfo.InvariantCulture ) );
 			}
 			else
 			{

@@ -1,6 +1,7 @@
 using System;
 using System.Xml;
 using System.Collections;
+using System.Globalization;
 using Galsabex.Payments.Core.DeviceIndependent;
 using Galsabex.Payments.VTS.R100.POSTypes;
 using VTSEnum = Galsabex.Payments.Core.DeviceIndependent.Enum;
@@ -97,8 +98,8 @@ namespace Galsabex.Payments.VTS.R100.VTSLinkRenderer11 {
 					this.beepInfo_ = bi;
 				string timeout = child["timeout"].InnerText;
 				// The timeout is given in seconds and may be fractional, so "2.5" becomes 2500 ms.
-				// Double.Parse uses the current culture.
-				this.timeOut_ = TimeSpan.FromSeconds(Double.Parse(timeout));
+				// The decimal separator is a point in any culture.
+				this.timeOut_ = TimeSpan.FromSeconds(Double.Parse(timeout, CultureInfo.InvariantCulture));
 			}
 			catch
 			{
@@ -146,7 +147,7 @@ namespace Galsabex.Payments.VTS.R100.VTSLinkRenderer11 {
 			AddBeepInfoToXml(ref message, beepInfo_);
 				
 			// TotalSeconds keeps fractions, so a 1.5 s timeout is written as 1.5.
-			message += "<timeout>" + this.timeOut_.TotalSeconds + "</timeout></show-message-dialog>";
+			message += "<timeout>" + this.timeOut_.TotalSeconds.ToString(CultureInfo.InvariantCulture) + "</timeout></show-message-dialog>";
 
 			return GenerateRequestWrapper(message);
 		}

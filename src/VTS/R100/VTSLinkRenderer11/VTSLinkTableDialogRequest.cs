@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Globalization;
 using System.Xml;
 using Galsabex.Payments.VTS.R100.POSTypes;
 using Galsabex.Payments.VTS.R100.Common;
@@ -184,9 +185,9 @@ namespace Galsabex.Payments.VTS.R100.VTSLinkRenderer11
 				}
 
 				string timeout = root["timeout"].InnerText;
-				// Timeout is whole or fractional seconds, e.g. "2.5" becomes 2500 ms; parsing uses
-				// the current culture.
-				timeOut_ = TimeSpan.FromSeconds(double.Parse(timeout));
+				// Timeout is whole or fractional seconds, e.g. "2.5" becomes 2500 ms, with a point
+				// in any culture.
+				timeOut_ = TimeSpan.FromSeconds(double.Parse(timeout, CultureInfo.InvariantCulture));
 
 			}
 			catch
@@ -263,7 +264,7 @@ namespace Galsabex.Payments.VTS.R100.VTSLinkRenderer11
 
 				// TotalSeconds keeps fractions, e.g. 90 seconds writes "90" and 1.5 seconds writes
 				// "1.5".
-				requestXml = requestXml + "<timeout>" + timeOut_.TotalSeconds + "</timeout></table-dialog>";
+				requestXml = requestXml + "<timeout>" + timeOut_.TotalSeconds.ToString(CultureInfo.InvariantCulture) + "</timeout></table-dialog>";
 
 				return GenerateRequestWrapper(requestXml);
 			}
