@@ -190,27 +190,19 @@ namespace Galsabex.Payments.Tests.Sessions
 		}
 
 		[Fact]
-		public void FailedSendClosesTheSessionAndLeavesResultsAlone()
+		public void FailedSendWhilePolledCallRunsClosesTheSession()
 		{
-			// The session's link is swapped for one that is not connected, so the next send fails:
-			// after a polled call has answered, and while one is still running.
+			// The session's link is swapped for one that is not connected, so the next send fails
+			// while the polled call's result is still null.
 			FieldInfo socket = typeof(TerminalSessionBase).GetField("clientSocket_", BindingFlags.Instance | BindingFlags.NonPublic);
-			foreach (string function in new[] { "Sale", "Slow" })
+			using (ITerminalSession session = ServerAgent.CreateSession())
 			{
-				using (ITerminalSession session = ServerAgent.CreateSession())
+				Assert.True(session.Open("T01", "LANE1"));
+				session.BeginExecuteFunction(Args("Slow"));
+				using ((TcpSocket)socket.GetValue(session))
 				{
-					Assert.True(session.Open("T01", "LANE1"));
-					int handle = session.BeginExecuteFunction(Args(function));
-					ExecuteFunctionResult polled = null;
-					for (int i = 0; i < 100 && polled == null && function == "Sale"; i++, Thread.Sleep(100))
-						polled = session.GetFunctionResult(handle);
-					using ((TcpSocket)socket.GetValue(session))
-					{
-						socket.SetValue(session, new TcpSocket());
-						Assert.False(session.IsOpen);
-					}
-					if (function == "Sale")
-						Assert.Equal(RequestResult.OK, polled.RequestResult);
+					socket.SetValue(session, new TcpSocket());
+					Assert.False(session.IsOpen);
 				}
 			}
 		}

@@ -976,12 +976,20 @@ namespace Galsabex.Payments.VTS.R100.Client.POSLibCommon.Internal
 							catch (System.IO.IOException e)
 							{
 								logger_.LogError("Unable to send message - '{0}'", e.Message);
-								// The failure is returned, and clears isOpen_ below; the result of
-								// a polled function, stored or still to come, is not touched.
+								// Errors are recorded on executionResult_, which is null while a
+								// polled call runs; the failure is returned and clears isOpen_ below.
+								if (executionResult_ != null)
+								{
+									executionResult_.RequestResult = RequestResult.NoConnection;
+								}
 							}
 							catch (Exception e)
 							{
 								logger_.LogError("Unable to send message - '{0}'", e.Message);
+								if (executionResult_ != null)
+								{
+									executionResult_.RequestResult = RequestResult.GeneralFailure;
+								}
 							}
 						}
 					}
