@@ -114,7 +114,7 @@ namespace System.Management
 	}
 
 	/// <summary>Runs a WQL query; only "SELECT * FROM Win32_PrintJob" is known.</summary>
-	public class ManagementObjectSearcher
+	public class ManagementObjectSearcher : IDisposable
 	{
 		private readonly string query_;
 
@@ -133,10 +133,15 @@ namespace System.Management
 			}
 			return new ManagementObjectCollection( Cups.GetActiveJobs() );
 		}
+
+		/// <summary>Nothing is held.</summary>
+		public void Dispose()
+		{
+		}
 	}
 
 	/// <summary>The objects a query returned.</summary>
-	public class ManagementObjectCollection
+	public class ManagementObjectCollection : IDisposable
 	{
 		private readonly List<ManagementObject> objects_;
 
@@ -155,6 +160,11 @@ namespace System.Management
 		public ManagementObjectEnumerator GetEnumerator()
 		{
 			return new ManagementObjectEnumerator( objects_.GetEnumerator() );
+		}
+
+		/// <summary>Nothing is held.</summary>
+		public void Dispose()
+		{
 		}
 
 		/// <summary>Walks a query's objects.</summary>

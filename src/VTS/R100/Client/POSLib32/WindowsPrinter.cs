@@ -35,6 +35,7 @@ namespace Galsabex.Payments.VTS.R100.Client.POSLib32
 
 		private readonly PrintDocument      document_          = new PrintDocument();
 		private readonly Font               font_              = new Font("Lucida Console", 8 );
+		private readonly StringFormat       format_            = new StringFormat();
 		private readonly ArrayList          items_             = new ArrayList();
 
 		/// <summary>
@@ -160,7 +161,7 @@ namespace Galsabex.Payments.VTS.R100.Client.POSLib32
                             // error leaves the previous font in place.
                             if (fontNode.Attributes["size"] != null)
                             {
-                                fontSize = System.Single.Parse(fontNode.Attributes["size"].Value);
+                                fontSize = System.Single.Parse(fontNode.Attributes["size"].Value, System.Globalization.CultureInfo.InvariantCulture);
                             }
 
                             font_ = new Font(fontNode.InnerText, fontSize);
@@ -191,7 +192,7 @@ namespace Galsabex.Payments.VTS.R100.Client.POSLib32
                     {
                         try
                         {
-                            topMargin_ = float.Parse(marginTop.InnerXml);
+                            topMargin_ = float.Parse(marginTop.InnerXml, System.Globalization.CultureInfo.InvariantCulture);
                             log_.LogDebug("Will use top margin of {0}", topMargin_);
                         }
                         catch (Exception x)
@@ -216,7 +217,7 @@ namespace Galsabex.Payments.VTS.R100.Client.POSLib32
                     {
                         try
                         {
-                            leftMargin_ = float.Parse(marginLeft.InnerXml);
+                            leftMargin_ = float.Parse(marginLeft.InnerXml, System.Globalization.CultureInfo.InvariantCulture);
                             log_.LogDebug("Will use left margin of {0}", leftMargin_);
                         }
                         catch (Exception x)
@@ -414,7 +415,9 @@ namespace Galsabex.Payments.VTS.R100.Client.POSLib32
         /// </summary>
         public void Dispose()
         {
-            // No resources to release...
+            document_.Dispose();
+            font_.Dispose();
+            format_.Dispose();
         }
         #endregion
 
@@ -497,18 +500,20 @@ namespace Galsabex.Payments.VTS.R100.Client.POSLib32
 
             try
             {
-                ManagementObjectSearcher printJobs = new ManagementObjectSearcher( "SELECT * FROM Win32_PrintJob" );
-                ManagementObjectCollection jobs = printJobs.Get();
-                if ( jobs.Count > 0 )
+                using ( ManagementObjectSearcher printJobs = new ManagementObjectSearcher( "SELECT * FROM Win32_PrintJob" ) )
+                using ( ManagementObjectCollection jobs = printJobs.Get() )
                 {
-                    foreach ( ManagementObject mo in jobs )
+                    if ( jobs.Count > 0 )
                     {
-                        string printJobDocumentName = mo.Properties[ "Document" ].Value as string;
-                        if ( printJobDocumentName != null 
-                            && string.Compare( printJobDocumentName.Trim(), documentName.Trim(), true ) == 0 )
+                        foreach ( ManagementObject mo in jobs )
                         {
-                            hasPrinted = false;
-                            break;
+                            string printJobDocumentName = mo.Properties[ "Document" ].Value as string;
+                            if ( printJobDocumentName != null 
+                                && string.Compare( printJobDocumentName.Trim(), documentName.Trim(), true ) == 0 )
+                            {
+                                hasPrinted = false;
+                                break;
+                            }
                         }
                     }
                 }
@@ -540,18 +545,20 @@ namespace Galsabex.Payments.VTS.R100.Client.POSLib32
             {
                 log_.LogWarning( "Cancelling print job for \"{0}\"...", documentName );
 
-                ManagementObjectSearcher printJobs = new ManagementObjectSearcher( "SELECT * FROM Win32_PrintJob" );
-                ManagementObjectCollection jobs = printJobs.Get();
-                if ( jobs.Count > 0 )
+                using ( ManagementObjectSearcher printJobs = new ManagementObjectSearcher( "SELECT * FROM Win32_PrintJob" ) )
+                using ( ManagementObjectCollection jobs = printJobs.Get() )
                 {
-                    foreach ( ManagementObject mo in jobs )
+                    if ( jobs.Count > 0 )
                     {
-                        string printJobDocumentName = mo.Properties[ "Document" ].Value as string;
-                        if ( printJobDocumentName != null 
-                            && string.Compare( printJobDocumentName.Trim(), documentName.Trim(), true ) == 0 )
+                        foreach ( ManagementObject mo in jobs )
                         {
-                            mo.Delete();
-                            break;
+                            string printJobDocumentName = mo.Properties[ "Document" ].Value as string;
+                            if ( printJobDocumentName != null 
+                                && string.Compare( printJobDocumentName.Trim(), documentName.Trim(), true ) == 0 )
+                            {
+                                mo.Delete();
+                                break;
+                            }
                         }
                     }
                 }
@@ -607,7 +614,7 @@ namespace Galsabex.Payments.VTS.R100.Client.POSLib32
 					nextLine = new string(' ', 4);		// Print a simple space...
 				}
 				
-				e.Graphics.DrawString(nextLine, font_, Brushes.Black, lineLeftMargin, lineTopMargin, new StringFormat() );
+				e.Graphics.DrawString(nextLine, font_, Brushes.Black, lineLeftMargin, lineTopMargin, format_ );
 
 				// Move the "cursor" to the next line...
 				lineTopMargin += lineHeight;
@@ -649,8 +656,9 @@ namespace Galsabex.Payments.VTS.R100.Client.POSLib32
 					}
 					else
 					{
-						// Nothing to print...
+						// Nothing to print; the marker is spent...
 						items_.RemoveAt(0);
+						item = Environment.NewLine;
 					}
 				}
 				else
