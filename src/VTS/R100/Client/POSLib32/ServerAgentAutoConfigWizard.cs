@@ -84,13 +84,13 @@ namespace Galsabex.Payments.VTS.R100.Client.POSLib32
 						{
 							case ConfigurationStep.DialogParameters:
 								{
-									bool finishedWithForm = false;
-
 									// Retry saves the values and applies them, then shows the form
 									// again with the new settings. OK saves, applies and moves on.
 									// Any other result goes to Failure without saving the values.
 									while (configurationStep == ConfigurationStep.DialogParameters)
 									{
+										bool finishedWithForm = false;
+
 										DialogParameters dialogParameters = new DialogParameters(currentConfig);
 
 										dr = ExecuteForm(dialogParameters);
@@ -180,6 +180,7 @@ namespace Galsabex.Payments.VTS.R100.Client.POSLib32
 									}
 
 									terminalServerCheck.Hide();
+									terminalServerCheck.Dispose();
 								}
 								break;
 
@@ -342,6 +343,7 @@ namespace Galsabex.Payments.VTS.R100.Client.POSLib32
 									}
 
 									printingTestPage.Hide();
+									printingTestPage.Dispose();
 								}
 								break;
 
@@ -564,7 +566,7 @@ namespace Galsabex.Payments.VTS.R100.Client.POSLib32
 
 		/// <summary>
 		/// Unlike ExecuteForm, this shows the form without waiting. DoEvents after each step lets
-		/// the form draw before the blocking work that follows. The caller must Hide it.
+		/// the form draw before the blocking work that follows. The caller must Hide and Dispose it.
 		/// </summary>
 		private static void ConfigAndShowForm(Form form)
 		{
