@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -22,13 +22,6 @@ namespace Galsabex.Payments.Tests.Config
 	{
 		string folder_ = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
 		string app_ = "Test" + Path.GetRandomFileName().Replace(".", "");
-
-		static ServerAgentTests()
-		{
-			// Mono's MONO_IOMAP reads '\' as '/' where a file is opened but not in File.Exists or
-			// Directory, so the settings folder "C:\Smartlink" is made a link to "C:/Smartlink".
-			Process.Start("sh", "-c \"mkdir -p C:/Smartlink; [ -L 'C:\\Smartlink' ] || { rm -rf 'C:\\Smartlink'; ln -s C:/Smartlink 'C:\\Smartlink'; }\"").WaitForExit();
-		}
 
 		public ServerAgentTests()
 		{
@@ -241,6 +234,50 @@ namespace Galsabex.Payments.Tests.Config
 				try { ServerAgent.Finalise(); } catch (ApplicationException) { }
 				operatorTimer.Dispose();
 				server.Stop();
+			}
+		}
+
+		[Fact]
+		public void LocationsAreUnderTheCommonApplicationDataFolder()
+		{
+			string root = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), ComponentLocator.BaseName);
+			Assert.Equal(Path.Combine(root, "Admin", "http___pos_example_com_8080", "Logs"), ComponentLocator.GetAdminLogLocation("http://pos.example.com:8080", "Admin", false));
+		}
+
+		[Fact]
+		public void SettingsFilePrinterWithoutItsFileUsesTheDefaultFile()
+		{
+			File.WriteAllText(ConfigFileBase.GetClientsConfigFilePath(ServerAgentConfig.ConfigName, app_),
+				"<PIP-N><version>1.0</version><config><default-printer type='FilePrinter'/></config></PIP-N>");
+			Assert.Equal("C:\\receipts.txt", ((FilePrinterConfig)new ServerAgentConfig(app_).PrinterConfig).PrintToFile);
+		}
+
+		[Fact]
+		public void ScalingWithADecimalPointReadsTheSameUnderACommaCulture()
+		{
+			CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+			System.Threading.Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				ServerAgent.Initialise(PosLibConfig("<scaling>1.25</scaling>"));
+				using (Form form = new Form())
+				{
+					float size = form.Font.Size;
+					DialogManager.ScaleForm(form);
+					Assert.Equal(size * 1.25, form.Font.Size, 3);
+				}
+				ServerAgent.Finalise();
+
+				ServerAgentConfig config = new ServerAgentConfig();
+				config.DialogScalingFactor = 1.25;
+				config.ToXml(app_);
+				Assert.Contains("<scaling>1.25</scaling>", File.ReadAllText(ConfigFileBase.GetClientsConfigFilePath(ServerAgentConfig.ConfigName, app_)));
+				Assert.Equal(1.25, new ServerAgentConfig(app_).DialogScalingFactor);
+			}
+			finally
+			{
+				try { ServerAgent.Finalise(); } catch (ApplicationException) { }
+				System.Threading.Thread.CurrentThread.CurrentCulture = culture;
 			}
 		}
 	}

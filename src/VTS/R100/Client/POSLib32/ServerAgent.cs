@@ -422,7 +422,7 @@ namespace Galsabex.Payments.VTS.R100.Client.POSLib32
 						{
 							if (child.Name == "scaling")
 							{
-								scaling = Double.Parse(child.InnerText.ToString());
+								scaling = Double.Parse(child.InnerText.ToString(), System.Globalization.CultureInfo.InvariantCulture);
 							}
 							else if (child.Name == "touchscreen")
 							{

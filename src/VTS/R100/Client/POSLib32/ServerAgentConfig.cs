@@ -99,9 +99,9 @@ namespace Galsabex.Payments.VTS.R100.Client.POSLib32
 		protected override void ToXmlInternal(XmlWriter writer)
 		{
 			writer.WriteStartElement("dialogs");
-			// Convert.ToString uses the current culture, and double.Parse on load does too, so the
-			// scaling factor round-trips only under the same culture settings.
-			writer.WriteElementString("scaling", Convert.ToString(this.DialogScalingFactor));
+			// The scaling factor is written and read with the invariant culture, so it reads the
+			// same under any culture settings.
+			writer.WriteElementString("scaling", Convert.ToString(this.DialogScalingFactor, System.Globalization.CultureInfo.InvariantCulture));
 			writer.WriteElementString("touchscreen", Convert.ToString(this.DialogUseTouchscreen));
 			writer.WriteElementString("forcefocus", Convert.ToString(this.DialogForceFocus));
 			writer.WriteElementString("x-pos", Convert.ToString(this.DialogDefaultXPos));
@@ -174,7 +174,7 @@ namespace Galsabex.Payments.VTS.R100.Client.POSLib32
 				XmlNode node3 = FindNode(node2, "scaling");
 				if(node3 != null)
 				{
-					this.DialogScalingFactor = double.Parse(node3.InnerText);
+					this.DialogScalingFactor = double.Parse(node3.InnerText, System.Globalization.CultureInfo.InvariantCulture);
 				}
 
 				XmlNode node4 = FindNode(node2, "x-pos");

@@ -24,7 +24,7 @@ namespace Galsabex.Payments.VTS.R100.Client.POSLibCommon
 			PrintToFile = null;
 		}
 
-		public FilePrinterConfig( System.Xml.XmlNode configNode )
+		public FilePrinterConfig( System.Xml.XmlNode configNode ) : this()
 		{
 			FromXml( configNode );
 		}

@@ -53,8 +53,10 @@ namespace Galsabex.Payments.VTS.R100.Client.POSLibCommon
                 // Get the 'VTS' client information
                 if (vtsDevice != null)
                 {
-                    // -1 marks the port as not yet seen, so a missing 'port' node is caught below.
+                    // -1 and null mark the port and host as not yet seen, so a missing 'port' or
+                    // 'host' node is caught below.
                     port_ = -1;
+                    address_ = null;
                     // Look for the 'host' and 'port' information under 'VTS'
                     foreach(XmlNode node in vtsDevice.ChildNodes)
                     {
@@ -81,7 +83,6 @@ namespace Galsabex.Payments.VTS.R100.Client.POSLibCommon
                         }
                     } 
 
-                    // address_ is static, so a host from an earlier read would satisfy this check.
                     if (address_ == null)
                     {
                         logger_.LogError("VTS configuration 'host' node is missing");

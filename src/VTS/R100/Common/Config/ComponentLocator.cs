@@ -86,7 +86,7 @@ namespace Galsabex.Payments.VTS.R100.Common.Config
 		/// <returns>The log directory location.</returns>
 		public static string GetAdminLogLocation(string adminURL, string componentName, bool ensureDirectoryExists)
 		{
-			return GetLocation(ensureDirectoryExists, componentName, adminURL.Replace(':', '_').Replace('/', '_'), "Logs");
+			return GetLocation(ensureDirectoryExists, componentName, adminURL.Replace(':', '_').Replace('/', '_').Replace('.', '_'), "Logs");
 		}
 
 		/// <summary>
@@ -161,16 +161,15 @@ namespace Galsabex.Payments.VTS.R100.Common.Config
 		/// <returns>The common application data directory location.</returns>
 		public static string GetCommonApplicationDataFolder()
 		{
-			// The root is fixed at C:\ plus BaseName, so renaming BaseName moves every location
-			// this class returns.
-			string configuredPath = Path.Combine("C:\\", BaseName);
-			// Path.Combine with non-empty arguments never returns empty, so this guard does not
-			// trigger with the fixed root.
+			// The root is the system's common application data folder plus BaseName, so renaming
+			// BaseName moves every location this class returns.
+			string configuredPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
+			// An empty path means the system has no such folder.
 			if (configuredPath == null || configuredPath.Length == 0)
 			{
 				throw new ApplicationException("Cannot retrieve common application data location");
 			}
-			return configuredPath;
+			return Path.Combine(configuredPath, BaseName);
 		}
 
 		/// <summary>
