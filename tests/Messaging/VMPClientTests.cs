@@ -5,6 +5,7 @@ using System.Threading;
 using Galsabex.Payments.Core;
 using Galsabex.Payments.Core.Messaging;
 using Galsabex.Payments.Core.Messaging.VMP;
+using Galsabex.Payments.Core.Net.TCP;
 using Galsabex.Payments.Core.Streams;
 using Galsabex.Payments.Stubs;
 using Xunit;
@@ -174,6 +175,15 @@ namespace Galsabex.Payments.Tests.Messaging
 				using (VMPClient client = new VMPClient("127.0.0.1", host.Port, false, SecureProtocol.SSL, new SslServerNameAuthenticator("vmp.example")))
 				{
 					Assert.Equal(ClientResultType.NoConnection, client.SendRequestEx(1, VMPFormat.Westpac_v160d, Request, Timeout).Result);
+				}
+				// A client stream made with only the host name speaks the host's TLS 1.2.
+				TcpSocket socket = new TcpSocket();
+				using (StreamStack stack = new StreamStack(socket))
+				{
+					socket.Connect(new IPEndPoint(IPAddress.Loopback, host.Port));
+					SslClientStream ssl = new SslClientStream("localhost");
+					stack.PushModifier(ssl);
+					Assert.True(ssl.IsEncrypted);
 				}
 			}
 		}

@@ -15,7 +15,7 @@ namespace Galsabex.Payments.Core.Streams
 		/// </summary>
 		/// <param name="targetHost">The fully qualified host name that the server must use</param>
 		public SslClientStream(string targetHost) : 
-			this(new X509CertificateCollection(), SslProtocols.Tls, new SslServerNameAuthenticator(targetHost), false)
+			this(new X509CertificateCollection(), SslProtocols.Tls12, new SslServerNameAuthenticator(targetHost), false)
 		{
 		}
 
@@ -80,7 +80,7 @@ namespace Galsabex.Payments.Core.Streams
 		/// <summary>
 		/// The allowed protocols
 		/// </summary>
-		private SslProtocols protocols_ = SslProtocols.Tls;
+		private SslProtocols protocols_ = SslProtocols.Tls12;
     }
 
 }

@@ -15,7 +15,7 @@ namespace Galsabex.Payments.Core.Streams
 		/// </summary>
 		/// <param name="serverCertificate">A server certificate</param>
 		public SslServerStream(X509Certificate serverCertificate) : 
-			this(serverCertificate, false, SslProtocols.Tls, null)
+			this(serverCertificate, false, SslProtocols.Tls12, null)
 		{
 		}
 
@@ -64,6 +64,6 @@ namespace Galsabex.Payments.Core.Streams
 		/// <summary>
 		/// The supported security protocols
 		/// </summary>
-		private SslProtocols supportedProtocols_ = SslProtocols.Tls;
+		private SslProtocols supportedProtocols_ = SslProtocols.Tls12;
 	}
 }

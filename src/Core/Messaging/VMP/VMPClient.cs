@@ -845,7 +845,7 @@ namespace Galsabex.Payments.Core.Messaging.VMP
 						{
 						case SecureProtocol.SSL:
 							stream_.PushModifier(new SslClientStream(null, /* no client certificate */
-								SslProtocols.Default, (ISslServerAuthenticator)serverAuthenticator_, sslPerformCRLChecking_));
+								SslProtocols.Tls12, (ISslServerAuthenticator)serverAuthenticator_, sslPerformCRLChecking_));
 							break;
 						case SecureProtocol.Negotiate:
 							stream_.PushModifier(new SecureClientStream());
