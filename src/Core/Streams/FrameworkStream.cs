@@ -84,8 +84,8 @@ namespace Galsabex.Payments.Core.Streams
 
         /// <summary>
         /// IAsyncResult for one BeginRead call. It starts the IStream read at construction and
-        /// finishes when the IStream calls OnReadComplete. Failures are logged, not rethrown, so
-        /// End then reports 0 bytes.
+        /// finishes when the IStream calls OnReadComplete. Failures are logged, and End rethrows
+        /// them as an IOException.
         /// </summary>
         internal class StreamReadOperation : IAsyncResult
         {
@@ -109,6 +109,8 @@ namespace Galsabex.Payments.Core.Streams
             IStreamReadOperation    readOp_;
             
             bool                    isComplete_;
+            
+            Exception               error_;
             
             ManualResetEvent        event_;
 
@@ -156,7 +158,7 @@ namespace Galsabex.Payments.Core.Streams
 
             /// <summary>
             /// Blocks until completion with no overall limit; the 10-second slices only bound each
-            /// single wait. Returns 0 when the read failed, since bytesRead_ is then never set.
+            /// single wait. Throws an IOException when the read failed.
             /// </summary>
             public int End()
             {
@@ -165,6 +167,9 @@ namespace Galsabex.Payments.Core.Streams
                     while (!WaitForCompletion(TimeSpan.FromSeconds(10)))
                         ;
                 }
+
+                if (error_ != null)
+                    throw new IOException(error_.Message, error_);
 
                 return bytesRead_;
             }
@@ -185,15 +190,20 @@ namespace Galsabex.Payments.Core.Streams
                     catch (Exception e)
                     {
                         logger_.LogWarning("Unexpected exception during read completion - {0}", e);
+                        error_ = e;
                     }
                 }
                 finally
                 {
                     // This runs even when the read failed, so End and AsyncWaitHandle are always
                     // released. isComplete_ is set before the event, so an event created later by
-                    // GetEvent starts out signalled.
+                    // GetEvent starts out signalled; one is set here only if a waiter made it.
                     isComplete_ = true;
-                    GetEvent().Set();
+                    lock (lockObject_)
+                    {
+                        if (event_ != null)
+                            event_.Set();
+                    }
 
                     if (callback_ != null)
                     {
@@ -327,7 +337,7 @@ namespace Galsabex.Payments.Core.Streams
         /// </summary>
         public override int ReadTimeout
         {
-            get { return (int)readTimeout_.TotalMilliseconds; }
+            get { return readTimeout_ == TimeSpan.MaxValue ? Timeout.Infinite : (int)readTimeout_.TotalMilliseconds; }
             set
             {
                 // Negative values, such as Timeout.Infinite (-1), become TimeSpan.MaxValue,
@@ -344,7 +354,7 @@ namespace Galsabex.Payments.Core.Streams
         /// </summary>
         public override int WriteTimeout
         {
-            get { return (int)writeTimeout_.TotalMilliseconds; }
+            get { return writeTimeout_ == TimeSpan.MaxValue ? Timeout.Infinite : (int)writeTimeout_.TotalMilliseconds; }
             set
             {
                 // Same mapping as ReadTimeout: a negative value means no limit.

@@ -246,8 +246,12 @@ namespace Galsabex.Payments.Core.Streams
                     while (this.WaitForCompletion(TimeSpan.FromSeconds(10.0)) == false);
                 }
 
-				// After a failed read bytesRead_ is still zero, so End returns an empty array
-				// rather than throwing.
+				// A failed read is rethrown here rather than shown as an empty array.
+				if (this.error_ != null)
+				{
+					throw new IOException(this.error_.Message, this.error_);
+				}
+
 				return this.buffer_.SubArray(0, this.bytesRead_);
 			}
 
@@ -267,6 +271,7 @@ namespace Galsabex.Payments.Core.Streams
                     catch (Exception e)
                     {
                         StreamReadOperation.logger_.LogError("PerformRead; Caught unhandled exception: {0}", e);
+                        this.error_ = e;
                     }
                 }
                 finally
@@ -290,6 +295,9 @@ namespace Galsabex.Payments.Core.Streams
                             StreamReadOperation.logger_.LogWarning("Completion handler threw exception: {0}", e);
                         }
                     }
+
+                    // Nothing waits on the event once the operation is complete.
+                    this.completeEvent_.Close();
                 }
             }	
 
@@ -306,6 +314,8 @@ namespace Galsabex.Payments.Core.Streams
 			private EventHandler readCompleteHandler_;
 			
 			private bool isComplete_;
+			
+			private Exception error_;
 			
 			private object lockObject_ = new object();
 

@@ -89,12 +89,12 @@ namespace Galsabex.Payments.Core.Streams
             // time, nothing is read and 0 is returned.
             if (Monitor.TryEnter(this.readMutex_, timeout))
             {
-                // Checked again after taking the lock, since the object may have been disposed
-                // while this call waited.
-                this.ThrowOnDisposed();
-
                 try
                 {
+                    // Checked again after taking the lock, since the object may have been disposed
+                    // while this call waited.
+                    this.ThrowOnDisposed();
+
                     while(bytesRead < minCount && !failed)
                     {
                         // recalc the read timeout: only the time since the last pass is taken off
@@ -181,10 +181,10 @@ namespace Galsabex.Payments.Core.Streams
             // runs out, otherwise count.
             if (Monitor.TryEnter(this.writeMutex_, timeout))
             {
-                this.ThrowOnDisposed();
-
                 try
                 {
+                    this.ThrowOnDisposed();
+
                     // recalc the write timeout
                     timeout -= DateTime.Now - start;
                     if (timeout >= TimeSpan.Zero)
@@ -245,6 +245,7 @@ namespace Galsabex.Payments.Core.Streams
             private EventHandler	readCompleteHandler_;
             private IAsyncResult    asyncResult_;
             private bool			isComplete_;
+            private Exception		error_;
 
             /// <summary>Constructor</summary>
             public FrameworkStreamReadOperation(Stream stream)
@@ -320,7 +321,12 @@ namespace Galsabex.Payments.Core.Streams
                 }
 
                 // Only the bytes actually read are returned, which may be fewer than minBytes
-                // after end of stream or an error.
+                // after end of stream; a failed read is rethrown.
+                if (this.error_ != null)
+                {
+                    throw new IOException(this.error_.Message, this.error_);
+                }
+
                 return this.buffer_.SubArray(0, this.bytesRead_);
             }
 
@@ -328,6 +334,8 @@ namespace Galsabex.Payments.Core.Streams
             private void OnReadComplete(IAsyncResult result)
             {
                 int bytesRead;
+                // Set once a further read is under way; its own callback then fires the handler.
+                bool restarted = false;
 
                 try
                 {
@@ -345,9 +353,11 @@ namespace Galsabex.Payments.Core.Streams
                             try
                             {
                                 this.StartRead();
+                                restarted = true;
                             }
-                            catch(Exception)
+                            catch(Exception e)
                             {
+                                this.error_ = e;
                                 this.Complete();
                             }
                         }
@@ -363,14 +373,15 @@ namespace Galsabex.Payments.Core.Streams
                         this.Complete();
                     }
                 }
-                catch(Exception)
+                catch(Exception e)
                 {
                     // an exception reading, so done
+                    this.error_ = e;
                     this.Complete();
                 }
                 finally
                 {
-                    if (this.isComplete_ && this.readCompleteHandler_ != null)
+                    if (!restarted && this.isComplete_ && this.readCompleteHandler_ != null)
                     {
                         // On a synchronous completion this callback is still running inside
                         // BeginRead, possibly on the caller's thread and under lockObject_, so the
