@@ -1,8 +1,11 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using Galsabex.Payments.Core;
+using Galsabex.Payments.Core.Net.TCP;
 using Galsabex.Payments.Core.Streams;
 using Xunit;
 
@@ -62,6 +65,23 @@ namespace Galsabex.Payments.Tests.Core
 			Assert.Equal(Timeout.Infinite, framework.ReadTimeout);
 			framework.WriteTimeout = Timeout.Infinite;
 			Assert.Equal(Timeout.Infinite, framework.WriteTimeout);
+		}
+
+		[Fact]
+		public void WriteThatTimesOutThrows()
+		{
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			TcpSocket socket = new TcpSocket();
+			socket.Connect(new IPEndPoint(IPAddress.Loopback, ((IPEndPoint)listener.LocalEndpoint).Port));
+			// The peer never reads, so the write cannot finish in time.
+			using (TcpClient peer = listener.AcceptTcpClient())
+			using (Stream framework = socket.GetFrameworkStream(true))
+			{
+				framework.WriteTimeout = 500;
+				Assert.Throws<IOException>(() => framework.Write(new byte[64 << 20], 0, 64 << 20));
+			}
+			listener.Stop();
 		}
 	}
 }

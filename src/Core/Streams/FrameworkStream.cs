@@ -483,7 +483,8 @@ namespace Galsabex.Payments.Core.Streams
             }
 
             // Write entire contents of buffer as a single packet. Throw exception if timeout occurs.
-            stream_.Write(new ByteArray(buffer, false), offset, count, writeTimeout_); 
+            if (stream_.Write(new ByteArray(buffer, false), offset, count, writeTimeout_) != count)
+                throw new IOException("FrameworkStream write timed out");
         }
 
         /// <summary>
