@@ -38,12 +38,14 @@ namespace Galsabex.Payments.Core.Streams
         public bool Authenticate(SecureStream validatingStream, object peerContext)
         {
             object[] context = (object[])peerContext;
-            X509Certificate2 cert2 = new X509Certificate2((X509Certificate)context[1]);
-            SslPolicyErrors errors = (SslPolicyErrors)context[3];
+            using (X509Certificate2 cert2 = new X509Certificate2((X509Certificate)context[1]))
+            {
+                SslPolicyErrors errors = (SslPolicyErrors)context[3];
 
-            return errors == SslPolicyErrors.None &&
-                DateTime.Now >= cert2.NotBefore &&
-                DateTime.Now <= cert2.NotAfter;
+                return errors == SslPolicyErrors.None &&
+                    DateTime.Now >= cert2.NotBefore &&
+                    DateTime.Now <= cert2.NotAfter;
+            }
         }
 
         #endregion
