@@ -243,5 +243,43 @@ namespace Galsabex.Payments.Tests.Config
 				server.Stop();
 			}
 		}
+
+		[Fact]
+		public void SerialPrinterFormWithNoSerialSettingsKeepsTheDefaultBaudRate()
+		{
+			ServerAgentConfig config = new ServerAgentConfig();
+			new SerialPrinterParameters(config).SetValues(config);
+			Assert.Equal(9600, ((SerialPrinterConfig)config.PrinterConfig).BaudRate);
+		}
+
+		[Fact]
+		public void TerminalServerFormChecksThePortItWasNotTypedIn()
+		{
+			// The operator types a host only and presses Continue, then enters a port.
+			bool stayedOpen = false;
+			Timer operatorTimer = StartOperator(form =>
+			{
+				Find<TextBox>(form, "host").Text = "localhost";
+				Find<Button>(form, "continueBtn").PerformClick();
+				stayedOpen = form.DialogResult == DialogResult.None;
+				Find<TextBox>(form, "port").Text = "21000";
+				Find<Button>(form, "continueBtn").PerformClick();
+			});
+			try
+			{
+				using (TerminalServerForm form = new TerminalServerForm())
+				{
+					Assert.Equal(DialogResult.OK, form.ShowDialog());
+					Assert.True(stayedOpen);
+					ServerAgentConfig config = new ServerAgentConfig();
+					form.SetValues(config);
+					Assert.Equal(21000, config.TerminalServerPort);
+				}
+			}
+			finally
+			{
+				operatorTimer.Dispose();
+			}
+		}
 	}
 }

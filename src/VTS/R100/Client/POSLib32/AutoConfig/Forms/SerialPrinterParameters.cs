@@ -125,6 +125,7 @@ namespace Galsabex.Payments.VTS.R100.Client.POSLib32.AutoConfig.Forms
 			}
 			else
 			{
+				ControlAssign(baudRate, Convert.ToString(new SerialPrinterConfig().BaudRate));
 				this.parity.SelectedIndex			= 0;
 				this.stopBits.SelectedIndex			= 0;
 				this.dataBits.SelectedIndex			= 0;

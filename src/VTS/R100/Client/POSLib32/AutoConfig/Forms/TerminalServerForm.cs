@@ -147,9 +147,9 @@ namespace Galsabex.Payments.VTS.R100.Client.POSLib32.AutoConfig.Forms
 		//--------------------------------------------------------------------
 		private void continueBtn_Click(object sender, EventArgs e)
 		{
-			// Validate runs port_Validating. A cancelled validation returns false, and the dialog
-			// stays open.
-			if (Validate())
+			// ValidateChildren runs port_Validating even when the port box never had the focus. A
+			// cancelled validation returns false, and the dialog stays open.
+			if (ValidateChildren())
 			{
 				DialogResult = DialogResult.OK;
 			}
