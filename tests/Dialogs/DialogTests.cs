@@ -10,6 +10,7 @@ using Galsabex.Payments.VTS.R100.Client.POSLib32.Forms.Standard;
 using Galsabex.Payments.VTS.R100.POSTypes;
 using Galsabex.Payments.VTS.R100.VTSLinkRenderer11;
 using Xunit;
+using ListControl = Galsabex.Payments.VTS.R100.Client.POSLib32.Forms.Standard.ListControl;
 
 namespace Galsabex.Payments.Tests.Dialogs
 {
@@ -84,11 +85,12 @@ namespace Galsabex.Payments.Tests.Dialogs
 		}
 
 		/// <summary>
-		/// A mouse click on a control that is not a button, or the second click of a double click.
+		/// A mouse click on a control that is not a button, the second click of a double click, or
+		/// a key pressed on the control ("OnKeyDown" with its KeyEventArgs).
 		/// </summary>
-		static void Click(Control control, string method = "OnClick")
+		static void Click(Control control, string method = "OnClick", EventArgs args = null)
 		{
-			typeof(Control).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(control, new object[] { EventArgs.Empty });
+			typeof(Control).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(control, new object[] { args ?? EventArgs.Empty });
 		}
 
 		static void AssertResult(POSDialogResult result, string code, params string[] data)
@@ -123,6 +125,49 @@ namespace Galsabex.Payments.Tests.Dialogs
 				Click(item);
 				Click(item, "OnDoubleClick");
 			}), "#OK", "6");
+
+			// Up and Down move from the chosen item after the arrows paged away from it: 6, Up 5, Down 6.
+			AssertResult(Run(Request("list-dialog", "Select item", items), f =>
+			{
+				Click(Find<ImageButton>(f).Single(b => b.Visible && b.Top > 0));
+				Click(Find<ClickableLabel>(f).Single(l => l.Text == "Item 6"));
+				Click(Find<ImageButton>(f).Single(b => b.Visible && b.Top == 0));
+				Click(Find<ListControl>(f).Single(), "OnKeyDown", new KeyEventArgs(Keys.Up));
+				Click(Find<ImageButton>(f).Single(b => b.Visible && b.Top == 0));
+				Click(Find<ListControl>(f).Single(), "OnKeyDown", new KeyEventArgs(Keys.Down));
+				Button(f, "OK").PerformClick();
+			}), "#OK", "6");
+
+			// An empty list shows with nothing chosen.
+			AssertResult(Run(Request("list-dialog", "Nothing to select", "<items></items><default-item>0</default-item>"), f => Button(f, "Cancel").PerformClick()), DialogManager.CancelCode);
+		}
+
+		[Fact]
+		public void ListWithOneRowPerPageStillShowsTheDefaultItem()
+		{
+			POSListDialog dialog = (POSListDialog)((VTSLinkDialogRequest)VTSLinkMessage.CreateMessage(Request("list-dialog", "Select", "<items><item>A</item><item>B</item><item>C</item></items><default-item>2</default-item>"))).CreateDialog();
+			ListControl list = null;
+			Thread build = new Thread(() => list = new ListControl(dialog, valid => { }, 1, code => { }, FontCollection.StandardFont));
+			build.IsBackground = true;
+			build.Start();
+			Assert.True(build.Join(5000));
+			Assert.Equal("2", list.GetResultData()[0]);
+		}
+
+		[Fact]
+		public void DateWithDayAndMonthSwappedKeepsEachHeadingOverItsBox()
+		{
+			DateTimeControl date = new DateTimeControl(new InputField("Expiry", InputFieldType.Date, 8, 8, ""), () => { }, true, FontCollection.StandardFont);
+			Func<string, TextBox> under = heading =>
+			{
+				Label label = Find<Label>(date).Single(l => l.Text == heading);
+				return Find<TextBox>(date).Single(b => b.Left <= label.Left && label.Left < b.Right);
+			};
+			under("DD").Text = "31";
+			under("MM").Text = "12";
+			under("YYYY").Text = "2027";
+			Assert.True(date.ValidateControl());
+			Assert.Equal("20271231", date.GetResultData()[0]);
 		}
 
 		[Fact]

@@ -32,14 +32,18 @@ namespace Galsabex.Payments.VTS.R100.Client.POSLib32.Forms.Standard
         {
             InitialiseComponent(dataFont);
 
-            // Only the screen positions of the day and month boxes are swapped. The values they
-            // hold, the validation and the result order are unchanged.
+            // Only the screen positions of the day and month boxes and their headings are swapped.
+            // The values they hold, the validation and the result order are unchanged.
             if (dateMonthSwap)
             {
                 Point temp = txtDate_.Location;
 
                 txtDate_.Location = txtMonth_.Location;
                 txtMonth_.Location = temp;
+
+                temp = lblDD_.Location;
+                lblDD_.Location = lblMM_.Location;
+                lblMM_.Location = temp;
             }
             
             // This must come before DefaultDate, which fills the boxes and so raises TextChanged,
@@ -291,6 +295,7 @@ namespace Galsabex.Payments.VTS.R100.Client.POSLib32.Forms.Standard
             this.txtDate_.MaxLength = 2;            
             this.txtDate_.Size = new Size(32, 16);
             this.txtDate_.TextChanged += new EventHandler(txtDate_TextChanged);
+            this.txtDate_.KeyPress += new KeyPressEventHandler(textBox_KeyPress);
 
             this.lblMM_.Location = new Point(44, 0); 
             this.lblMM_.Size = new Size(24, 13);

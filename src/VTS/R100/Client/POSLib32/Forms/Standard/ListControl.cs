@@ -52,8 +52,8 @@ namespace Galsabex.Payments.VTS.R100.Client.POSLib32.Forms.Standard
             listHandler_        = handler;
             clickHandler_       = clickHandler;
 
-            // Zero or negative falls back to 4 rows.
-            if ( defaultItemCount > 0 )
+            // Fewer than two rows fall back to 4 rows, since pages overlap by one item.
+            if ( defaultItemCount > 1 )
             {
                 defaultItemCount_   = defaultItemCount;
             }
@@ -223,6 +223,20 @@ namespace Galsabex.Payments.VTS.R100.Client.POSLib32.Forms.Standard
 
         protected override void OnKeyDown( KeyEventArgs e )
         {
+            // Up and Down move from the selected item, so the page holding it is shown again first
+            // if the arrow buttons paged away from it.
+            if ( ( e.KeyCode == Keys.Up || e.KeyCode == Keys.Down ) && dialog_.Items.Count > 0 )
+            {
+                while ( currentIndex_ < firstIndex_ )
+                {
+                    upArrow_Click( null, null );
+                }
+                while ( currentIndex_ > lastIndex_ )
+                {
+                    downArrow_Click( null, null );
+                }
+            }
+
             switch( e.KeyCode )
             {
                 case Keys.Up :

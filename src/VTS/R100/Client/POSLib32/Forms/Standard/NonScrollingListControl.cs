@@ -28,14 +28,18 @@ namespace Galsabex.Payments.VTS.R100.Client.POSLib32.Forms.Standard
             this.currentItems_ = new ArrayList(this.dialog_.Items.Count);
             this.currentIndex_ = this.dialog_.DefaultIndex;
 
-            // An out-of-range default index falls back to the first item. With an empty list the
-            // index is left as given.
+            // An out-of-range default index falls back to the first item. With an empty list no
+            // item is selected.
             if (dialog.Items.Count > 0)
             {
                 if (this.currentIndex_ >= dialog.Items.Count || this.currentIndex_ < 0)
                 {
                     this.currentIndex_ = 0;
                 }
+            }
+            else
+            {
+                this.currentIndex_ = -1;
             }
             
             this.InitialiseComponent(dataFont);
