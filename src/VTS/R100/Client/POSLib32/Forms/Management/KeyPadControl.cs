@@ -51,6 +51,16 @@ namespace Galsabex.Payments.VTS.R100.Client.POSLib32.Forms.Management
             this.Width = 32 * 3 + 4;
 		}
 
+        /// <summary>Release the brush with the control</summary>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                brush_.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
         /// <summary>Initialise the component</summary>
         private void InitializeComponent()
         {

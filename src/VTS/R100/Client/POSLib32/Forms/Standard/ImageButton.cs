@@ -15,8 +15,7 @@ namespace Galsabex.Payments.VTS.R100.Client.POSLib32.Forms.Standard
         #region fields
         bool bPushed_;			// Is the button currently down ??
         /// <summary>
-        /// Made once at the first paint size and never rebuilt, so it keeps that size if the
-        /// control is resized later.
+        /// Made at the first paint, and made again at a paint after the control is resized.
         /// </summary>
         private Bitmap m_bmpOffscreen_;
 
@@ -65,6 +64,11 @@ namespace Galsabex.Payments.VTS.R100.Client.POSLib32.Forms.Standard
         protected override void OnPaint(PaintEventArgs e)
         {             // Draw (or redraw) the control
 
+            if (m_bmpOffscreen_ != null && m_bmpOffscreen_.Size != ClientSize)
+            {
+                m_bmpOffscreen_.Dispose();
+                m_bmpOffscreen_ = null;
+            }
             if (m_bmpOffscreen_ == null)
                 m_bmpOffscreen_ = new Bitmap(ClientSize.Width, ClientSize.Height);
 
@@ -88,8 +92,10 @@ namespace Galsabex.Payments.VTS.R100.Client.POSLib32.Forms.Standard
                 Rectangle rtOut = ClientRectangle;
                 rtOut.Width--;
                 rtOut.Height--;
-                offG.DrawRectangle(new Pen(Parent.BackColor), rtOut);
+                using (Pen pen = new Pen(Parent.BackColor))
+                    offG.DrawRectangle(pen, rtOut);
             }
+            brBackground.Dispose();
 
             //* Draw the image in the available space *//
             if (image_ != null)
@@ -112,6 +118,7 @@ namespace Galsabex.Payments.VTS.R100.Client.POSLib32.Forms.Standard
                 // transparent.
                 imageAttr.SetColorKey(BackgroundImageColor(image_), BackgroundImageColor(image_));
                 offG.DrawImage(image_, dstRect, 0, 0, image_.Width, image_.Height, GraphicsUnit.Pixel, imageAttr);
+                imageAttr.Dispose();
             }
 
             //* Draw in the outline *//
@@ -120,12 +127,13 @@ namespace Galsabex.Payments.VTS.R100.Client.POSLib32.Forms.Standard
                 Rectangle rtOut = ClientRectangle;
                 rtOut.Width--;
                 rtOut.Height--;
-                offG.DrawRectangle(new Pen(Color.Black), rtOut);
+                offG.DrawRectangle(Pens.Black, rtOut);
             }
 
             // The whole frame is copied in one call so the on-screen control is not repainted in
             // stages.
             e.Graphics.DrawImage(m_bmpOffscreen_, 0, 0);
+            offG.Dispose();
 
             base.OnPaint(e);
         }

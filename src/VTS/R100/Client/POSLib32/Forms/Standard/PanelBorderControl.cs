@@ -37,7 +37,7 @@ namespace Galsabex.Payments.VTS.R100.Client.POSLib32.Forms.Standard
 		{
 			Rectangle rect = new Rectangle(0, 0, this.Width-1, this.Height-1);
 			this.gxOff_ = e.Graphics;
-			this.gxOff_.DrawRectangle(new Pen(Color.Black), rect);
+			this.gxOff_.DrawRectangle(Pens.Black, rect);
 		}
     }
 }

@@ -266,6 +266,8 @@ namespace Galsabex.Payments.VTS.R100.Client.POSLib32.Forms.Standard
 					i++;
 				}
 			}
+
+			gx.Dispose();
 		}
 
 		protected override void OnResize(EventArgs e)
