@@ -614,8 +614,9 @@ namespace Galsabex.Payments.Core.Net.TCP
 				// wait for operation to start
 				while(!started_)
 				{
-					// StartRead sets started_ whether BeginReceive succeeds or throws. After this
-					// loop, either asyncResult_ is assigned or the operation is already complete.
+					// StartRead sets started_ whether BeginReceive succeeds or throws, and Begin sets
+					// it when no receive is needed. After this loop, either asyncResult_ is assigned
+					// or the operation is already complete.
 					Thread.Sleep(TimeSpan.FromSeconds(0.05));
 				}
 				
@@ -677,7 +678,9 @@ namespace Galsabex.Payments.Core.Net.TCP
 						else
 						{
 							// Everything arrived at once. The handler is still queued to the pool
-							// and never runs inside Begin while lockObject_ is held.
+							// and never runs inside Begin while lockObject_ is held. No receive is
+							// needed, so the operation counts as started for WaitForCompletion.
+							started_ = true;
 							Complete();
 							if(readCompleteHandler_ != null)
 							{
@@ -713,6 +716,9 @@ namespace Galsabex.Payments.Core.Net.TCP
 			/// </summary>
 			private void OnReadComplete(IAsyncResult result)
 			{
+				// Set once the next receive is started: that receive, or StartRead on its failure,
+				// calls the handler, so this callback does not.
+				bool restarted = false;
 				try
 				{
 					// receive incomming data
@@ -731,6 +737,7 @@ namespace Galsabex.Payments.Core.Net.TCP
 							try
 							{
 								StartRead();
+								restarted = true;
 							}
 							catch
 							{
@@ -752,7 +759,7 @@ namespace Galsabex.Payments.Core.Net.TCP
 					// After a synchronous completion, this callback runs on the thread that called
 					// BeginReceive, inside StartRead's lock, so the handler is queued instead of
 					// run there.
-					if(isComplete_ && readCompleteHandler_ != null)
+					if(!restarted && isComplete_ && readCompleteHandler_ != null)
 					{
 						// immediate execution - if background going around the thread twice
 						if(result.CompletedSynchronously)
@@ -813,11 +820,11 @@ namespace Galsabex.Payments.Core.Net.TCP
 						// This is also set on failure, so WaitForCompletion leaves its start loop.
 						started_ = true;
 						// On this path the handler runs directly on the current thread, inside
-						// lockObject_, not through the pool.
+						// lockObject_, not through the pool; ExecuteHandler logs its exceptions.
 						CompleteAndEndStream();
 						
 						// notify async. client operation is complete - in error				
-						if(readCompleteHandler_ != null)readCompleteHandler_(this, null);
+						if(readCompleteHandler_ != null)ExecuteHandler(null);
 						
 						// best effort on unknown errors
 						try{logger_.LogError("StartNewRead; Caught unhandled exception: {0}", e);}catch{}

@@ -112,18 +112,17 @@ namespace Galsabex.Payments.Core.Net.TCP
             {
                 this.ThrowOnDisposed();
 
-                // transfer to local variables
-                this.connectHandler_ = handler;
-                // The handler, address and port are stored before Restart, because Restart and any
-                // later restarts read these fields.
-                this.interfaceAddr_ = interfaceAddr;
-                this.port_ = port;
-
                 // Listen
                 if (socket_ == null)
                 {
-                    // A second call on a listening instance throws, but only after the handler and
-                    // endpoint fields have already been overwritten.
+                    // transfer to local variables
+                    this.connectHandler_ = handler;
+                    // The handler, address and port are stored before Restart, because Restart and any
+                    // later restarts read these fields. A second call on a listening instance throws
+                    // and leaves them as they are.
+                    this.interfaceAddr_ = interfaceAddr;
+                    this.port_ = port;
+
                     Restart();
                 }
                 else
@@ -217,7 +216,11 @@ namespace Galsabex.Payments.Core.Net.TCP
                 // disposal.
                 lock(this.lockObject_)
                 {
-                    Restart();
+                    // A listener disposed meanwhile is not restarted, so no socket outlives it.
+                    if (!Disposed)
+                    {
+                        Restart();
+                    }
                 }
             }
             catch (Exception exception)
@@ -248,18 +251,14 @@ namespace Galsabex.Payments.Core.Net.TCP
                 // Close the old connection
                 if (socket_ != null)
                 {
-                    // Reusing an existing socket needs Disconnect(true), which leaves it usable
-                    // for another Bind.
-                    socket_.Shutdown(SocketShutdown.Both);
-                    socket_.Disconnect(true);  
+                    // A listening socket can be neither shut down nor disconnected for another
+                    // Bind, so it is closed and a new one is made below.
+                    socket_.Close();
                 }
-                else
-                {  
-                    // Only IPv4 TCP is created, so interfaceAddr_ must be an IPv4 address.
-                    socket_ = new Socket(AddressFamily.InterNetwork,
-                                                    SocketType.Stream,
-                                                    ProtocolType.Tcp);
-                }
+                // Only IPv4 TCP is created, so interfaceAddr_ must be an IPv4 address.
+                socket_ = new Socket(AddressFamily.InterNetwork,
+                                                SocketType.Stream,
+                                                ProtocolType.Tcp);
 
                 // block if too many connections get queued up (defines backlog queue size).
                 // Bind the socket to the local endpoint and listen 
