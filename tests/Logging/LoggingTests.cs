@@ -229,6 +229,39 @@ namespace Galsabex.Payments.Tests.Logging
 			}
 		}
 
+		[Fact]
+		public void EventsKeepTheirTextAndSenderOverTheWire()
+		{
+			Event sent = null;
+			Thread sender = new Thread(() => sent = new Event(DateTime.Now, EventType.Audit, EventLevel.Warning, "Tests.Z\u00fcrich", "Preis 5 \u20ac"));
+			sender.Start();
+			sender.Join();
+			// As another process on another host sends it: process 4321, the host name all x.
+			ByteArray wire = sent.ToBytes();
+			int host = wire.Count - sent.HostName.Length;
+			ByteArray processId = EventEncoder.IntToHex(4321);
+			for (int i = 0; i < 4; i++)
+			{
+				wire[host - 8 + i] = processId[i];
+			}
+			for (int i = host; i < wire.Count; i++)
+			{
+				wire[i] = (byte)'x';
+			}
+
+			Event received = Event.FromBytes(wire);
+			Assert.Equal(sent.TimeStamp, received.TimeStamp);
+			Assert.Equal("Tests.Z\u00fcrich", received.Source);
+			Assert.Equal("Preis 5 \u20ac", received.EventObject);
+			Assert.Equal(sent.ThreadId, received.ThreadId);
+			Assert.NotEqual(Thread.CurrentThread.ManagedThreadId, received.ThreadId);
+			Assert.Equal(4321, received.ProcessId);
+			Assert.Equal(new string('x', sent.HostName.Length), received.HostName);
+
+			SimpleEvent simple = SimpleEvent.FromBytes(new SimpleEvent(DateTime.Now, EventType.Operation, EventLevel.Info, "Tests.Z\u00fcrich", "Preis 5 \u20ac").ToBytes());
+			Assert.Equal("Tests.Z\u00fcrich, Preis 5 \u20ac", simple.Source + ", " + simple.EventObject);
+		}
+
 		static ByteArray Header(string signature, int length)
 		{
 			byte[] header = new byte[EventMessage.HeaderLength];

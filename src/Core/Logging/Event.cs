@@ -18,9 +18,9 @@ namespace Galsabex.Payments.Core.Logging
 		static Event()
 		{
 			Process process = Process.GetCurrentProcess();
-			processId_ = process.Id;
+			localProcessId_ = process.Id;
 
-			machine_ = Dns.GetHostName();
+			localMachine_ = Dns.GetHostName();
 		}
 
 		/// <summary>
@@ -159,10 +159,10 @@ namespace Galsabex.Payments.Core.Logging
 			string source2 = EventEncoder.GetString(source, ref index);
 			string eventObject = EventEncoder.GetString(source, ref index);
 
-            // thread id, process id and host name are read but not used
-            EventEncoder.GetInt(source, ref index);
-            EventEncoder.GetInt(source, ref index);
-            EventEncoder.GetString(source, ref index);
+            // thread id, process id and host name of the sender are kept
+            int threadId = EventEncoder.GetInt(source, ref index);
+            int processId = EventEncoder.GetInt(source, ref index);
+            string machine = EventEncoder.GetString(source, ref index);
 
 			Event result = new Event(
 				timeStamp,
@@ -171,6 +171,9 @@ namespace Galsabex.Payments.Core.Logging
 				source2,
 				eventObject
 				);
+			result.threadId_ = threadId;
+			result.processId_ = processId;
+			result.machine_ = machine;
 			return result;
 		}
 
@@ -205,13 +208,23 @@ namespace Galsabex.Payments.Core.Logging
 		private object eventObject_;
 
 		/// <summary>
+		/// Machine name of the process that made the event.
+		/// </summary>
+		private string machine_ = localMachine_;
+
+		/// <summary>
+		/// Id of the process that made the event.
+		/// </summary>
+		private int processId_ = localProcessId_;
+
+		/// <summary>
 		/// Static machine name.
 		/// </summary>
-		private static string machine_;
+		private static string localMachine_;
 
 		/// <summary>
 		/// Static process id.
 		/// </summary>
-		private static int processId_;
+		private static int localProcessId_;
 	}
 }

@@ -35,7 +35,8 @@ namespace Galsabex.Payments.Core.Logging
 
 		public static void AppendString(ByteArray array, string value)
 		{
-			byte[] tempArray = Encoding.ASCII.GetBytes(value);
+			// UTF-8 on both sides, so text beyond ASCII is kept; ASCII text gives the same bytes.
+			byte[] tempArray = Encoding.UTF8.GetBytes(value);
 			array.Append(ArrayUtils.IntToHex(tempArray.Length));
 			array.Append(tempArray);
 		}
@@ -49,7 +50,7 @@ namespace Galsabex.Payments.Core.Logging
 		public static string GetString(ByteArray array, ref int index)
 		{
 			int length = EventEncoder.GetInt(array, ref index);
-			string val = Encoding.ASCII.GetString(array.Bytes, index, length);
+			string val = Encoding.UTF8.GetString(array.Bytes, index, length);
 			index += length;
 			return val;
 		}

@@ -154,6 +154,14 @@ namespace Galsabex.Payments.Core.Logging
             catch
             {
                 currentPath_ = "";
+                // The failed writer is closed, so its file handle is not left open.
+                try
+                {
+                    if (writer_ != null)
+                        writer_.Close();
+                }
+                catch
+                {}
                 writer_ = null;
             }
 		}
