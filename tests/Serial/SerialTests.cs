@@ -2,6 +2,7 @@ using System;
 using System.Collections.Specialized;
 using System.IO;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using System.Xml;
 using Galsabex.Payments.Core;
@@ -67,6 +68,10 @@ namespace Galsabex.Payments.Tests.Serial
 				DateTime start = DateTime.Now;
 				Assert.Equal("", port.ReadAscii(1));
 				Assert.True(DateTime.Now - start >= TimeSpan.FromMilliseconds(250));
+				port.ReadTimeout = TimeSpan.Zero;
+				Task<string> now = Task.Run(() => port.ReadAscii(1));
+				Assert.True(now.Wait(2000));
+				Assert.Equal("", now.Result);
 
 				port.DTR = true;
 				port.RTS = false;

@@ -54,9 +54,10 @@ namespace Galsabex.Payments.Core.Serial
         protected int hComm_ = -1;     // Open comms port
 
         /// <summary>
-        /// Zero means return at once, MaxValue or MinValue means wait forever (MAXDWORD), and
-        /// anything else is a total timeout in milliseconds with no per-byte multiplier. For
-        /// example 2.5 s becomes 2500.
+        /// Zero means return at once (for a read, interval MAXDWORD with both totals 0 returns
+        /// what has arrived), MaxValue or MinValue means wait forever (MAXDWORD), and anything
+        /// else is a total timeout in milliseconds with no per-byte multiplier. For example 2.5 s
+        /// becomes 2500.
         /// </summary>
         static protected COMMTIMEOUTS GetTimeoutStructure(TimeSpan readTimeout, TimeSpan writeTimeout)
         {
@@ -64,6 +65,7 @@ namespace Galsabex.Payments.Core.Serial
             timeouts.ReadIntervalTimeout = 0;
             if(readTimeout == TimeSpan.Zero) // no wait
             {
+                timeouts.ReadIntervalTimeout = MAXDWORD;
                 timeouts.ReadTotalTimeoutConstant = 0;
             }            
             else if(readTimeout == TimeSpan.MaxValue || readTimeout == TimeSpan.MinValue) // infinite wait
@@ -132,7 +134,10 @@ namespace Galsabex.Payments.Core.Serial
         public void SetCommunicationTimeouts(TimeSpan readTotalTimeoutConstant, TimeSpan writeTotalTimeoutConstant)
         {
             COMMTIMEOUTS timeouts = GetTimeoutStructure(readTotalTimeoutConstant, writeTotalTimeoutConstant);
-            SetCommTimeouts(hComm_, ref timeouts);
+            if(SetCommTimeouts(hComm_, ref timeouts) == false)
+            {
+                throw new SerialException("Serial port timeouts cannot be set: " + GetLastError());
+            }
         }
 
         // Open and configure the specified serial port

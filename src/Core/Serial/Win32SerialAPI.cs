@@ -95,7 +95,12 @@ namespace Galsabex.Payments.Core.Serial
             COMMTIMEOUTS timeouts;
             timeouts = GetTimeoutStructure(readTotalTimeoutConstant, writeTotalTimeoutConstant);
 
-            SetCommTimeouts(hComm_, ref timeouts);
+            // A closed port or rejected values throw, so the caller does not keep a timeout the
+            // device never received.
+            if (!SetCommTimeouts(hComm_, ref timeouts))
+            {
+                throw new SerialException("Serial port timeouts cannot be set: " + GetLastError());
+            }
         }
 
         //-------------------------------------------------------------
