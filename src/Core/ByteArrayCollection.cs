@@ -56,10 +56,14 @@ public class ByteArrayCollection
 
         public override int GetHashCode()
         {
-            // This uses the reference hash while Equals compares contents, so two equal
-            // collections can hash differently.
-            return base.GetHashCode()
-                ;
+            // Built from the contents, as Equals compares them, in an order-free way since
+            // Hashtable order is not defined; equal collections hash alike.
+            int hash = collection_.Count;
+            foreach ( DictionaryEntry entry in collection_ )
+            {
+                hash ^= entry.Key.GetHashCode() ^ entry.Value.GetHashCode();
+            }
+            return hash;
         }
 
         public override string ToString()

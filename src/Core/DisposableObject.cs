@@ -63,8 +63,9 @@ namespace Galsabex.Payments.Core
 				catch
 				{
 					// Exceptions from OnDispose are swallowed and only counted, and the live count
-					// is still decremented below.
-					failedDisposeCount_++;
+					// is still decremented below. The count is shared by all instances, so it is
+					// incremented atomically.
+					System.Threading.Interlocked.Increment(ref failedDisposeCount_);
 				}
 
 				lock(DisposableObject.counts_) 
@@ -136,8 +137,7 @@ namespace Galsabex.Payments.Core
 		{
 			get 
 			{
-				// Read without taking a lock, and the increment in Dispose happens under the
-				// instance lock rather than the counts lock.
+				// Read without taking a lock; the increment in Dispose is atomic.
 				return failedDisposeCount_;
 			}
 		}

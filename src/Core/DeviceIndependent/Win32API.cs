@@ -86,11 +86,12 @@ namespace Galsabex.Payments.Core.DeviceIndependent
 		}
 
 		/// <summary>
-		/// Calls GetLastError on whichever platform e.g. 32/64bit.
+		/// Returns the error code the runtime saved after the last of the calls above, which a
+		/// direct call to GetLastError could find overwritten by the runtime.
 		/// </summary>
 		public int GetLastError()
 		{
-			return GetLastError32();
+			return Marshal.GetLastWin32Error();
 		}
 	}
 }
