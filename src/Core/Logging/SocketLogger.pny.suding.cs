@@ -213,10 +213,11 @@ namespace Galsabex.Payments.Core.Logging
 
 
 		// implementation of Appender.Close()... called by destructors
+		// deregistered first, so no event sent meanwhile opens a new socket that stays open
 		public override void Close()
 		{
-			CloseSocket();
 			base.Close();
+			CloseSocket();
 		}
 
 		// implement Append
@@ -643,11 +644,12 @@ namespace Galsabex.Payments.Core.Logging
 			relay_.ProcessMessage = new MessageRelay.ProcessMessageHandler(IncomingMessage);
 			relay_.ConnectionDropped = new MessageRelay.ConnectionDroppedHandler(ConnectionDropped);
 
+			// add thei logger to the registry before it can receive, so a first message that
+			// registers it again under its file name finds it there and it never drops itself
+			registry_.Add(this);
+
 			// start listening
 			relay_.StartListening();
-
-			// add thei logger to the registry
-			registry_.Add(this);
 		}
 
 		// called to close this logger and ensure the appender is closed
@@ -744,12 +746,14 @@ namespace Galsabex.Payments.Core.Logging
 		}
 
 		// close the file appender if it has been created
+		// it is taken from the field at once, so a dropped connection and a closing server
+		// never close the same file together
 		private void CloseAppender()
 		{
-			if (localAppender_ != null)
+			CustomFileAppender appender = System.Threading.Interlocked.Exchange(ref localAppender_, null);
+			if (appender != null)
 			{
-				localAppender_.Close();
-				localAppender_ = null;
+				appender.Close();
 			}
 		}
 
