@@ -48,7 +48,6 @@ namespace Galsabex.Payments.Tests.Core
 				IStreamReadOperation failed = socket.BeginRead(1, (sender, e) => { called.Set(); throw new InvalidOperationException("handler"); });
 				Assert.True(called.WaitOne(5000));
 				Assert.True(failed.WaitForCompletion(TimeSpan.FromSeconds(1)));
-				Thread.Sleep(200);
 			}
 			finally
 			{
