@@ -1,5 +1,9 @@
 namespace Galsabex.Payments.Core.DeviceIndependent
-{using System;using System.Runtime.InteropServices;public interface IWinAPI
+{
+	using System;
+	using System.Runtime.InteropServices;
+
+	public interface IWinAPI
 	{
 		int WaitForSingleObject(IntPtr handle, int milliseconds);
 		/// <summary>

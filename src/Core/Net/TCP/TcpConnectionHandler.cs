@@ -1,0 +1,4 @@
+namespace Galsabex.Payments.Core.Net.TCP
+{
+	public delegate void TcpConnectionHandler(TcpSocket socket);
+}
