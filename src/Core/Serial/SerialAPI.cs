@@ -51,7 +51,7 @@ namespace Galsabex.Payments.Core.Serial
         public bool Connected { get { return hComm_ != INVALID_HANDLE_VALUE; } }
         
         // Handle to the open RS232 Port
-        protected int hComm_ = -1;     // Open comms port
+        protected int hComm_ = INVALID_HANDLE_VALUE;     // Open comms port
 
         /// <summary>
         /// Zero means return at once (for a read, interval MAXDWORD with both totals 0 returns
@@ -203,7 +203,7 @@ namespace Galsabex.Payments.Core.Serial
             if(hComm_ != INVALID_HANDLE_VALUE)
             {
                 CloseHandle(hComm_);
-                hComm_ = -1;
+                hComm_ = INVALID_HANDLE_VALUE;
             }
         }
 

@@ -119,7 +119,7 @@ namespace Galsabex.Payments.Core.Serial
                 0,            // Port attributes
                 System.IntPtr.Zero).ToInt32();  // Handle to port with attribute 
             //to copy
-            if (hComm_ == -1)
+            if (hComm_ == INVALID_HANDLE_VALUE)
             {
                 throw new SerialException("Serial port cannot be initialised: " + GetLastError());
             }
@@ -143,7 +143,7 @@ namespace Galsabex.Payments.Core.Serial
 
                 // A Parity value of 0 means no parity, so the parity checking bit is set only for
                 // the other values.
-                if ((byte)parity != 0)
+                if (parity != Parity.No)
                 {
                     dcb.flags |= 2; // parity checking
                 }
@@ -162,7 +162,7 @@ namespace Galsabex.Payments.Core.Serial
 
                     // 13 is ERROR_INVALID_DATA. SetCommState returns it when it rejects the speed
                     // or framing combination.
-                    if (le == 13)
+                    if (le == ERROR_INVALID_DATA)
                     {
                         throw new SerialException("Comm port settings are invalid");
                     }
@@ -185,10 +185,10 @@ namespace Galsabex.Payments.Core.Serial
         public void Close()
         {
             // Calling Close again after the handle is released does nothing.
-            if (hComm_ != -1)
+            if (hComm_ != INVALID_HANDLE_VALUE)
             {
                 CloseHandle(hComm_);
-                hComm_ = -1;
+                hComm_ = INVALID_HANDLE_VALUE;
             }
         }
 
@@ -197,7 +197,7 @@ namespace Galsabex.Payments.Core.Serial
         {
             ByteArray ba = new ByteArray();
 
-            if (hComm_ != -1)
+            if (hComm_ != INVALID_HANDLE_VALUE)
             {
 				int numBytesRead = 0;
 				System.Byte[] readBytes = new byte[numBytes];
@@ -230,7 +230,7 @@ namespace Galsabex.Payments.Core.Serial
 		{
 			int numBytesWritten = 0;
 
-			if (hComm_ != -1)
+			if (hComm_ != INVALID_HANDLE_VALUE)
 			{
 				// If the write timeout expires first, fewer bytes than writeBytes.Length can be
 				// written. The return value is the count actually sent.

@@ -28,7 +28,7 @@ namespace Galsabex.Payments.Core.Serial
 		//-------------------------------------------------------------
 		public void Close()
 		{
-			hComm_ = -1;
+			hComm_ = INVALID_HANDLE_VALUE;
 		}
 
 		ByteArray responseBa_ = new ByteArray();
@@ -49,7 +49,7 @@ namespace Galsabex.Payments.Core.Serial
 		//-------------------------------------------------------------
 		public int Write(byte[] writeBytes)
 		{
-			if (hComm_ != -1)
+			if (hComm_ != INVALID_HANDLE_VALUE)
 			{
 				ByteArray ba = new ByteArray(writeBytes);
 
