@@ -69,23 +69,23 @@ namespace Galsabex.Payments.Core.Serial
 				}
 				else if (text.ToLower() == "nak")
 				{
-					responseBa_ = new ByteArray((byte)NAK);
+					responseBa_ = new ByteArray(NAK);
 				}
 				else if (!ba.Equals(new byte[] { ACK }))
 				{
 					if (text.ToLower() == "ackrequest")
 					{
-						responseBa_ = new ByteArray((byte)ACK);
+						responseBa_ = new ByteArray(ACK);
 					}
 					else
 					{
 						// Any other text is echoed back as ACK, STX, text, ETX, LRC.
 						responseBa_ = new ByteArray();
 
-						responseBa_.Append((byte)ACK);
-						responseBa_.Append((byte)STX);
+						responseBa_.Append(ACK);
+						responseBa_.Append(STX);
 						responseBa_.Append(ba);
-						responseBa_.Append((byte)ETX);
+						responseBa_.Append(ETX);
 						responseBa_.Append(SerialPortUtils.CalculateLrc(ba));
 					}
 				}
