@@ -609,7 +609,7 @@ namespace Galsabex.Payments.Core.Net.TCP
 			public bool WaitForCompletion(TimeSpan timeout)
 			{
 				// This is the deadline for the whole wait, fixed before waiting for the start.
-				DateTime started = DateTime.Now.Add(timeout);
+				DateTime deadline = DateTime.Now.Add(timeout);
 				
 				// wait for operation to start
 				while(!started_)
@@ -622,10 +622,10 @@ namespace Galsabex.Payments.Core.Net.TCP
 				
 				// wait for operation to complete
 				TimeSpan timeoutLeft;
-				while(!isComplete_ && DateTime.Now < started)
+				while(!isComplete_ && DateTime.Now < deadline)
 				{
 					// check for thead timeout - negative numbers throw exception
-					timeoutLeft = started - DateTime.Now;
+					timeoutLeft = deadline - DateTime.Now;
 					if(timeoutLeft >= TimeSpan.Zero)
 					{
 						lock(lockObject_)
