@@ -103,7 +103,7 @@ namespace Galsabex.Payments.Core.DeviceIndependent
             // alone leaves it minimised.
             if (WindowsOSTools.IsIconic(hWnd))
             {
-                Int32 ret = ShowWindowAsync(hWnd, ShowWindow.SW_RESTORE);
+                ShowWindowAsync(hWnd, ShowWindow.SW_RESTORE);
             }
 
             return SetForegroundWindow(hWnd);
