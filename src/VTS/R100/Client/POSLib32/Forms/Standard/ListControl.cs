@@ -277,17 +277,17 @@ namespace Galsabex.Payments.VTS.R100.Client.POSLib32.Forms.Standard
 
         private void GetIndexes()
         {
-            bool found = true;
+            bool searching = true;
 
             // Steps forward page by page from 0 to rows minus one until the page holding
             // currentIndex_ is reached.
-            while( found )
+            while( searching )
             {
                 firstIndex_ = lastIndex_;
                 lastIndex_ = lastIndex_ + ( defaultItemCount_ - 1 );
 
                 if ( currentIndex_ <= lastIndex_ && currentIndex_ >= firstIndex_ )
-                    found = false;
+                    searching = false;
             }
 
             if ( lastIndex_ >= dialog_.Items.Count ) 
