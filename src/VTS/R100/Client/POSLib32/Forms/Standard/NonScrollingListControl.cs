@@ -136,26 +136,26 @@ namespace Galsabex.Payments.VTS.R100.Client.POSLib32.Forms.Standard
             // More than five items are split into two columns starting at x 10 and 155 pixels
             // apart. Up to five items stay in one column at x 35, since the row limit then stays
             // at 7.
-            bool scrollBars = (dialog_.Items.Count > 5);
-            int xPos = scrollBars ? 10 : 35;
+            bool twoColumns = (dialog_.Items.Count > 5);
+            int xPos = twoColumns ? 10 : 35;
             int yPos = 0;
             int panelHeight = 0;
-            int items = 7;
+            int rowsPerColumn = 7;
 
-            if (scrollBars)
+            if (twoColumns)
             {
                 // The integer division happens before conversion to double, so the rounding up
                 // comes from the increment below, not from Math.Ceiling: 7 items give 3 + 1 = 4
                 // rows, and 8 items give 4.
-                double number = dialog_.Items.Count / 2;
+                double rows = dialog_.Items.Count / 2;
 
                 if (dialog_.Items.Count % 2 != 0)
                 {
-                    number++;
+                    rows++;
                 }
                
 
-                items = Convert.ToInt32(Math.Ceiling(number));
+                rowsPerColumn = Convert.ToInt32(Math.Ceiling(rows));
              }
 
                     
@@ -178,8 +178,8 @@ namespace Galsabex.Payments.VTS.R100.Client.POSLib32.Forms.Standard
                 
                 currentItems_.Add(view);
 
-                // After every items-th label, the next one starts a new column at the top.
-                if (i % items == 0)
+                // After every rowsPerColumn-th label, the next one starts a new column at the top.
+                if (i % rowsPerColumn == 0)
                 {
                     xPos += 155;
                     yPos = 0;
@@ -198,9 +198,9 @@ namespace Galsabex.Payments.VTS.R100.Client.POSLib32.Forms.Standard
             this.AssignLabels();            
 
             panelList_.Location = new Point(5, 0);
-            panelList_.Size = new Size(scrollBars ? 330 : 220, panelHeight); 
+            panelList_.Size = new Size(twoColumns ? 330 : 220, panelHeight); 
             this.Controls.Add(this.panelList_);
-            this.Size = new Size(scrollBars ? 335 : 225, panelHeight);
+            this.Size = new Size(twoColumns ? 335 : 225, panelHeight);
             this.TabStop = true;
 
             this.GotFocus += new EventHandler(NonScrollingListControl_Enter);
