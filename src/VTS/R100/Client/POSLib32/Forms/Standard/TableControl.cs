@@ -53,7 +53,7 @@ namespace Galsabex.Payments.VTS.R100.Client.POSLib32.Forms.Standard
 			foreach(ColumnHeader columnHeader in this.listView_.Columns)
 				totalWidth += columnHeader.Width;
 
-			this.listView_.Width = totalWidth + (int)((double)totalWidth * 0.10);
+			this.listView_.Width = totalWidth + (int)(totalWidth * 0.10);
 			this.Width = this.listView_.Width;
 
 			return this.listView_.Width;
