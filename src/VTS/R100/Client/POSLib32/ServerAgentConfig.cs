@@ -150,66 +150,66 @@ namespace Galsabex.Payments.VTS.R100.Client.POSLib32
 		{
 			// Each setting is optional; one that is missing keeps its field initialiser default,
 			// but a value that is present and malformed makes the Parse call throw.
-			XmlNode subNode = FindNode(node, "vts");
-			if(subNode != null)
+			XmlNode vtsNode = FindNode(node, "vts");
+			if(vtsNode != null)
 			{
-				XmlNode subNode2 = FindNode(subNode, "host");
-				if(subNode2 != null)
+				XmlNode hostNode = FindNode(vtsNode, "host");
+				if(hostNode != null)
 				{
-					this.TerminalServerAddress = subNode2.InnerText;
+					this.TerminalServerAddress = hostNode.InnerText;
 				}
 
-				XmlNode subNode3 = FindNode(subNode, "port");
-				if(subNode3 != null)
+				XmlNode portNode = FindNode(vtsNode, "port");
+				if(portNode != null)
 				{
-					this.TerminalServerPort = int.Parse(subNode3.InnerText);
+					this.TerminalServerPort = int.Parse(portNode.InnerText);
 				}
 			}
 			
 			// --------------------
 
-			XmlNode node2 = FindNode(node, "dialogs");
-			if(node2 != null)
+			XmlNode dialogsNode = FindNode(node, "dialogs");
+			if(dialogsNode != null)
 			{
-				XmlNode node3 = FindNode(node2, "scaling");
-				if(node3 != null)
+				XmlNode scalingNode = FindNode(dialogsNode, "scaling");
+				if(scalingNode != null)
 				{
-					this.DialogScalingFactor = double.Parse(node3.InnerText, System.Globalization.CultureInfo.InvariantCulture);
+					this.DialogScalingFactor = double.Parse(scalingNode.InnerText, System.Globalization.CultureInfo.InvariantCulture);
 				}
 
-				XmlNode node4 = FindNode(node2, "x-pos");
-				if(node4 != null)
+				XmlNode xPosNode = FindNode(dialogsNode, "x-pos");
+				if(xPosNode != null)
 				{
 					this.DialogDefaultXPos = 
-						(HorizontalLocation)Galsabex.Payments.Core.DeviceIndependent.Enum.Parse(typeof(HorizontalLocation), node4.InnerText);
+						(HorizontalLocation)Galsabex.Payments.Core.DeviceIndependent.Enum.Parse(typeof(HorizontalLocation), xPosNode.InnerText);
 				}
 
 
-				XmlNode node5 = FindNode(node2, "y-pos");
-				if(node5 != null)
+				XmlNode yPosNode = FindNode(dialogsNode, "y-pos");
+				if(yPosNode != null)
 				{
 					this.DialogDefaultYPos = 
-						(VerticalLocation)Galsabex.Payments.Core.DeviceIndependent.Enum.Parse(typeof(VerticalLocation), node5.InnerText);
+						(VerticalLocation)Galsabex.Payments.Core.DeviceIndependent.Enum.Parse(typeof(VerticalLocation), yPosNode.InnerText);
 				}
 
-				XmlNode node6 = FindNode(node2, "touchscreen");
-				if(node6 != null)
+				XmlNode touchscreenNode = FindNode(dialogsNode, "touchscreen");
+				if(touchscreenNode != null)
 				{
-					this.DialogUseTouchscreen = Boolean.Parse(node6.InnerText);
+					this.DialogUseTouchscreen = Boolean.Parse(touchscreenNode.InnerText);
 				}
 
-				XmlNode node7 = FindNode(node2, "forcefocus");
-				if(node7 != null)
+				XmlNode forceFocusNode = FindNode(dialogsNode, "forcefocus");
+				if(forceFocusNode != null)
 				{
-					this.DialogForceFocus = Boolean.Parse(node7.InnerText);
+					this.DialogForceFocus = Boolean.Parse(forceFocusNode.InnerText);
 				}
 			}
 
 
-			XmlNode node8 = FindNode(node, "default-printer");
-			if(node8 != null)
+			XmlNode printerNode = FindNode(node, "default-printer");
+			if(printerNode != null)
 			{
-				XmlAttribute att = node8.Attributes["type"];
+				XmlAttribute att = printerNode.Attributes["type"];
 				if(att != null)
 				{
 					// The type is matched without regard to case or surrounding whitespace. A
@@ -222,17 +222,17 @@ namespace Galsabex.Payments.VTS.R100.Client.POSLib32
 					else if(val == "WindowsPrinter".ToLower())
 					{
 						this.PrinterPOSControlled = false;
-						this.PrinterConfig = new WindowsPrinterConfig(node8);
+						this.PrinterConfig = new WindowsPrinterConfig(printerNode);
 					}
 					else if(val == "SerialPrinter".ToLower())
 					{
 						this.PrinterPOSControlled = false;
-						this.PrinterConfig = new SerialPrinterConfig(node8);
+						this.PrinterConfig = new SerialPrinterConfig(printerNode);
 					}
 					else if(val == "FilePrinter".ToLower())
 					{
 						this.PrinterPOSControlled = false;
-						this.PrinterConfig = new FilePrinterConfig(node8);
+						this.PrinterConfig = new FilePrinterConfig(printerNode);
 					}
 				}
 
