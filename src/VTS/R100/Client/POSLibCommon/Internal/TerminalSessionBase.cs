@@ -1027,7 +1027,7 @@ namespace Galsabex.Payments.VTS.R100.Client.POSLibCommon.Internal
 		private void BeginReadMessageHeader()
 		{
 			readingHeader_ = true;
-			BeginRead(16);
+			BeginRead(VTSLinkHeader.HeaderSize);
 		}
 
 
