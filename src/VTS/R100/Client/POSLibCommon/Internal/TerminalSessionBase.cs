@@ -815,7 +815,7 @@ namespace Galsabex.Payments.VTS.R100.Client.POSLibCommon.Internal
 						response.Result = result;
 
 						LogDebugEx("ShowDialogComplete; Invoking SendMessage(Result='{0}')...", response.Result);
-						bool r = SendMessage(response as VTSLinkMessage);
+						bool r = SendMessage(response);
 						LogDebugEx("ShowDialogComplete; SendMessage returned '{0}'", r);
 					}
 					else
