@@ -595,8 +595,6 @@ namespace Galsabex.Payments.VTS.R100.Client.POSLib32
 		/// </summary>
 		private static bool PrintTestPage(POSLibCommon.IPrinter printer)
 		{
-			string newLine = Environment.NewLine;
-
 			bool result = false;
 
 			try
