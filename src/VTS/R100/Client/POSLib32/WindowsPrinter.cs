@@ -647,11 +647,11 @@ namespace Galsabex.Payments.VTS.R100.Client.POSLib32
 				if ( reader_ == null )
 				{
 					// No reader...
-					object temp = items_[0];
-					if ( temp is string )
+					object queuedItem = items_[0];
+					if ( queuedItem is string )
 					{
 						// Print the string...
-						reader_ = new StringReader( (string)temp );
+						reader_ = new StringReader( (string)queuedItem );
 						item = reader_.ReadLine();
 					}
 					else
