@@ -220,7 +220,7 @@ namespace Galsabex.Payments.VTS.R100.Client.POSLib32
 				if (configPort == 0)
 					configPort = 21011;
 
-				string firstSearch = "poslib-config";
+				string configApplication = "poslib-config";
 
 				ClientConfigurationReader reader = null;
 				string configResult = null;
@@ -228,7 +228,7 @@ namespace Galsabex.Payments.VTS.R100.Client.POSLib32
 				try
 				{
 					reader = new ClientConfigurationReader(configHostOrIP, configPort);
-					configResult = reader.ReadApplicationConfig(clientName, firstSearch);
+					configResult = reader.ReadApplicationConfig(clientName, configApplication);
 				}
 				catch(Exception e)
 				{
@@ -255,7 +255,7 @@ namespace Galsabex.Payments.VTS.R100.Client.POSLib32
 
 					try
 					{
-						configResult = reader.ReadApplicationConfig(clientName, firstSearch);
+						configResult = reader.ReadApplicationConfig(clientName, configApplication);
 					}
 					catch (Exception e)
 					{
