@@ -80,9 +80,9 @@ namespace Galsabex.Payments.VTS.R100.Common.Config
         /// <param name="applicationName"></param>
         public void ToXml(string applicationName) 
 		{
-			string param = GetClientsConfigFilePath(this.configName_, applicationName);
+			string filePath = GetClientsConfigFilePath(this.configName_, applicationName);
 
-			string path = Path.GetDirectoryName(param);
+			string path = Path.GetDirectoryName(filePath);
 			if(!Directory.Exists(path))
 			{
 				Directory.CreateDirectory(path);
@@ -90,7 +90,7 @@ namespace Galsabex.Payments.VTS.R100.Common.Config
 
             // Disposing the writer closes the file, so it is released even when ToXmlInternal
             // throws.
-            using(XmlTextWriter writer = new XmlTextWriter(param, Encoding.UTF8)) 
+            using(XmlTextWriter writer = new XmlTextWriter(filePath, Encoding.UTF8)) 
             {
                 writer.Formatting = Formatting.Indented;
                 writer.Indentation = 4;
@@ -135,16 +135,16 @@ namespace Galsabex.Payments.VTS.R100.Common.Config
 		/// <param name="node"></param>
         protected void FromXml(XmlNode node) 
 		{
-			// Throws if the version element is missing, because node1 is then null; an unparsable
+			// Throws if the version element is missing, because versionNode is then null; an unparsable
 			// version string also throws.
-			XmlNode node1 = FindNode(node, XmlVersion);
-			this.loadedVersion_ = new Version(node1.InnerText);
+			XmlNode versionNode = FindNode(node, XmlVersion);
+			this.loadedVersion_ = new Version(versionNode.InnerText);
 
-			XmlNode node2 = FindNode(node, XmlConfig);
+			XmlNode configNode = FindNode(node, XmlConfig);
 
 			// A missing config element passes null to FromXmlInternal, which overrides must
 			// handle.
-			this.FromXmlInternal(node2);
+			this.FromXmlInternal(configNode);
 		}
 
 		/// <summary>
