@@ -31,34 +31,34 @@ namespace Galsabex.Payments.VTS.R100.VTSLinkRenderer11
                   
             // Hard coded offset to keep this simple and understandable
             int indexOfEndOfVersion = 7;
-            string source = null;
+            string error = null;
 
-            if (header.Count < HeaderSize) source = "PIPA header is too short";
+            if (header.Count < HeaderSize) error = "PIPA header is too short";
 
             string headerString = "";
-            if (source == null)
+            if (error == null)
             {
                 // The first seven bytes cover the signature, the version and the first separator.
                 if(header.Count >= indexOfEndOfVersion) headerString = Encoding.ASCII.GetString(header.Bytes, 0, indexOfEndOfVersion);
-                if (headerString.IndexOf("PIPA") != 0) source = "PIPA header signature not found";
+                if (headerString.IndexOf("PIPA") != 0) error = "PIPA header signature not found";
             }
 
-            if (source == null)
+            if (error == null)
             {
                 // Guard against a multi-byte or two-byte terminator, making the whole header 17 bytes
                 // Actually it is a single byte terminator, but when decoded with Encode.UTF8,
                 // then it will pick up the following zero.
                 char sep = headerString[6];
                 if (sep != '\r' && sep != '\n')
-                    source = "PIPA header separator not LF or CR";
+                    error = "PIPA header separator not LF or CR";
                 else
                 {
                     // Bytes 6 and 15 must hold the same separator character.
-                    if (header[6] != header[15]) source = "PIPA header separators not consistent";
+                    if (header[6] != header[15]) error = "PIPA header separators not consistent";
                 }
             }
 
-            if (source == null)
+            if (error == null)
             {
                 int version = 0;
                 try
@@ -71,28 +71,28 @@ namespace Galsabex.Payments.VTS.R100.VTSLinkRenderer11
                         {
                             // Eight ASCII digits at bytes 7 to 14 give the body length, which
                             // excludes the 16 header bytes.
-                            result = int.Parse(Encoding.ASCII.GetString(header.Bytes, 7, 8));
+                            result = int.Parse(Encoding.ASCII.GetString(header.Bytes, 7, HeaderLengthFieldSize));
                         }
                         catch
                         {
-                            source = "PIPA header length is not numeric";
+                            error = "PIPA header length is not numeric";
                         }
-                        if (result < 0) source = "PIPA header length is invalid";
+                        if (result < 0) error = "PIPA header length is invalid";
                     }
                     else
                     {
-                        source = "PIPA header version is not valid";
+                        error = "PIPA header version is not valid";
                     }
                 }
                 catch
                 {
-                    source = "PIPA header version is not numeric";
+                    error = "PIPA header version is not numeric";
                 }
             }
 
-            if (source != null)
+            if (error != null)
             {
-                throw new ApplicationException(source);
+                throw new ApplicationException(error);
             }
 
             return result;
