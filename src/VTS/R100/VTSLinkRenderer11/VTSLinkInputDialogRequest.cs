@@ -74,17 +74,17 @@ namespace Galsabex.Payments.VTS.R100.VTSLinkRenderer11 {
 				XmlNode fields = child["fields"];
 				// Every child of fields must hold label, type, minsize, maxsize and default; a
 				// single missing element rejects the whole message.
-				foreach (XmlNode node1 in fields.ChildNodes)
+				foreach (XmlNode fieldNode in fields.ChildNodes)
 				{
-					string fieldLabel = node1["label"].InnerText;
-					string fieldType = node1["type"].InnerText;
+					string fieldLabel = fieldNode["label"].InnerText;
+					string fieldType = fieldNode["type"].InnerText;
 					// The type text must name an InputFieldType member.
 					InputFieldType inputFieldType = (InputFieldType)VTSEnum.Parse(typeof(InputFieldType), fieldType); 
 					// The sizes must be integers. Nothing here checks that minsize is at most
 					// maxsize.
-					int minSize = int.Parse(node1["minsize"].InnerText.ToString());
-					int maxSize = int.Parse(node1["maxsize"].InnerText.ToString());
-					string defValue = node1["default"].InnerText;
+					int minSize = int.Parse(fieldNode["minsize"].InnerText.ToString());
+					int maxSize = int.Parse(fieldNode["maxsize"].InnerText.ToString());
+					string defValue = fieldNode["default"].InnerText;
 					// Fields are appended, so reading into a reused instance keeps the earlier
 					// fields.
 					this.fields_.Add(new InputField(fieldLabel, inputFieldType, minSize, maxSize, defValue));

@@ -60,9 +60,9 @@ namespace Galsabex.Payments.VTS.R100.VTSLinkRenderer11 {
 				XmlNode items = child["items"];
 				// Each child's InnerText becomes one item, including any whitespace text nodes
 				// under items.
-				foreach (XmlNode node1 in items.ChildNodes)
+				foreach (XmlNode itemNode in items.ChildNodes)
 				{
-					this.items_.Add(node1.InnerText);
+					this.items_.Add(itemNode.InnerText);
 				}
 				// When default-item is absent, the index stays as it was, 0 on a new instance; it
 				// is not checked against the item count.

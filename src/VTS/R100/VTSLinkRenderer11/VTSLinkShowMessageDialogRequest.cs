@@ -75,10 +75,10 @@ namespace Galsabex.Payments.VTS.R100.VTSLinkRenderer11 {
 				// Each button appends to the existing list, so calling FromXml twice on one
 				// instance doubles the buttons.
 				if (buttonsInfo.ChildNodes.Count > 0)
-					foreach (XmlNode node1 in buttonsInfo.ChildNodes)
+					foreach (XmlNode buttonNode in buttonsInfo.ChildNodes)
 					{
-						string label = node1["label"].InnerText;
-						string code = node1["code"].InnerText;
+						string label = buttonNode["label"].InnerText;
+						string code = buttonNode["code"].InnerText;
 						this.buttonInfo_.Add(new ButtonInfo(label, code));
 					}
 
