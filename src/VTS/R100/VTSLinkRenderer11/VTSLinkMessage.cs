@@ -164,10 +164,10 @@ namespace Galsabex.Payments.VTS.R100.VTSLinkRenderer11
 		/// Every mapped type needs a public parameterless constructor, because GetConstructor with
 		/// an empty type array finds only public ones.
 		/// </summary>
-		private static VTSLinkMessage CreateDynamicMessage(Type requestType, XmlNode node)
+		private static VTSLinkMessage CreateDynamicMessage(Type messageType, XmlNode node)
 		{
 			Type[] types = new Type[0];
-			ConstructorInfo constructor = requestType.GetConstructor(types);
+			ConstructorInfo constructor = messageType.GetConstructor(types);
 			VTSLinkMessage msg = constructor.Invoke(null) as VTSLinkMessage;
 			msg.FromXml(node);
 			return msg;
