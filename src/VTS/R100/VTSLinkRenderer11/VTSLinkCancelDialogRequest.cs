@@ -27,8 +27,7 @@ namespace Galsabex.Payments.VTS.R100.VTSLinkRenderer11
 		public override string ToXml ()
 		{
 			// The request is an empty element, and only the wrapper gives it its ID.
-			string sRequest = "<cancel-dialog/>";
-			return GenerateRequestWrapper( sRequest );
+			return GenerateRequestWrapper( "<cancel-dialog/>" );
 		}
 
 		public override VTSLinkResponse CreateResponse ()

@@ -86,8 +86,7 @@ namespace Galsabex.Payments.VTS.R100.VTSLinkRenderer11 {
 				// enum default on a new instance.
 				if (child["icon"] != null)
 				{
-					IconType icon = (IconType)VTSEnum.Parse(typeof(IconType), child["icon"].InnerText);
-					this.icon_ = icon;
+					this.icon_ = (IconType)VTSEnum.Parse(typeof(IconType), child["icon"].InnerText);
 				}
 				if (child["show-activity-indicator"] != null)
 					this.activityIndicator_ = bool.Parse(child["show-activity-indicator"].InnerText);

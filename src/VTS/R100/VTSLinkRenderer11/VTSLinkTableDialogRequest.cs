@@ -114,16 +114,13 @@ namespace Galsabex.Payments.VTS.R100.VTSLinkRenderer11
 
 				string promptType = promptNode["type"].InnerText;
 
-				PromptInfo prompt = new PromptInfo(promptText, summaryText, alignment, promptType);
-
-				this.promptInfo_ = prompt;
+				this.promptInfo_ = new PromptInfo(promptText, summaryText, alignment, promptType);
 
 				if (root["icon"] != null)
 				{
 					// Icon is optional; when absent icon_ keeps its previous value, which on a new
 					// instance is the enum default.
-					IconType icon = (IconType)Galsabex.Payments.Core.DeviceIndependent.Enum.Parse(typeof(IconType), root["icon"].InnerText);
-					icon_ = icon;
+					icon_ = (IconType)Galsabex.Payments.Core.DeviceIndependent.Enum.Parse(typeof(IconType), root["icon"].InnerText);
 				}
 
 				XmlNode columns = root["columns"];
@@ -136,8 +133,7 @@ namespace Galsabex.Payments.VTS.R100.VTSLinkRenderer11
 					thi.Text = column["text"].InnerText;
 					if (column["align"] != null)
 					{
-						TextAlignment textAlign = AlignText.GetAlignmentEnum(column["align"].InnerText);
-						thi.Alignment = textAlign;
+						thi.Alignment = AlignText.GetAlignmentEnum(column["align"].InnerText);
 					}
 
 					columns_.Add(thi);
@@ -157,15 +153,13 @@ namespace Galsabex.Payments.VTS.R100.VTSLinkRenderer11
 
 							if (cell["align"] != null)
 							{
-								TextAlignment cellTextAlign = AlignText.GetAlignmentEnum(cell["align"].InnerText);
-								tci.Alignment = cellTextAlign;
+								tci.Alignment = AlignText.GetAlignmentEnum(cell["align"].InnerText);
 							}
 
 							if (cell["style"] != null)
 							{
 								string cellStyle = cell["style"].InnerText;
-								TableCellStyle tableStyle = (TableCellStyle)Galsabex.Payments.Core.DeviceIndependent.Enum.Parse(typeof(TableCellStyle), cellStyle);
-								tci.Style = tableStyle;
+								tci.Style = (TableCellStyle)Galsabex.Payments.Core.DeviceIndependent.Enum.Parse(typeof(TableCellStyle), cellStyle);
 							}
 
 							// Text is set after alignment and style so an invalid style aborts the
