@@ -149,8 +149,7 @@ namespace Galsabex.Payments.VTS.R100.VTSLinkRenderer11
 					t = (Type)responseTypes_[node.FirstChild.Name];
 				}
 				// The root node is passed, not its child, so FromXml finds requestID on the root.
-				VTSLinkMessage linkMessage = CreateDynamicMessage(t, node);
-				return linkMessage;
+				return CreateDynamicMessage(t, node);
 			}
 			catch(Exception ex)
 			{

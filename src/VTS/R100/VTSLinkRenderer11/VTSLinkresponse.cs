@@ -59,8 +59,7 @@ namespace Galsabex.Payments.VTS.R100.VTSLinkRenderer11
 				XmlNode resultTextNode = node.FirstChild["result-text"];
 
 				// append values to object instance
-				ResultCode resultCode = (ResultCode)Galsabex.Payments.Core.DeviceIndependent.Enum.Parse(typeof(ResultCode), resultCodeNode.InnerText);
-				resultCode_ = resultCode;
+				resultCode_ = (ResultCode)Galsabex.Payments.Core.DeviceIndependent.Enum.Parse(typeof(ResultCode), resultCodeNode.InnerText);
 				// <result-text> is optional. Without it, ResultText keeps its current value, "" by
 				// default.
 				if(resultTextNode != null)resultText_ = resultTextNode.InnerText;
@@ -214,8 +213,7 @@ namespace Galsabex.Payments.VTS.R100.VTSLinkRenderer11
 				// extract xml
 				XmlNode printOkNode = node.FirstChild["printed-ok"];
 				// convert xml into target object state
-				ResultCode resultCode = (ResultCode)Galsabex.Payments.Core.DeviceIndependent.Enum.Parse(typeof(ResultCode), printOkNode.InnerText);
-				printResult_ = resultCode;
+				printResult_ = (ResultCode)Galsabex.Payments.Core.DeviceIndependent.Enum.Parse(typeof(ResultCode), printOkNode.InnerText);
 			}
 			catch
 			{
@@ -395,8 +393,7 @@ namespace Galsabex.Payments.VTS.R100.VTSLinkRenderer11
 				XmlNode resultNode = node.FirstChild["result"];
 				
 				// convert xml into target object state
-				ResultCode resultCode = (ResultCode)Galsabex.Payments.Core.DeviceIndependent.Enum.Parse(typeof(ResultCode), resultNode.InnerText);
-				cancelResult_ = resultCode;
+				cancelResult_ = (ResultCode)Galsabex.Payments.Core.DeviceIndependent.Enum.Parse(typeof(ResultCode), resultNode.InnerText);
 			}
 			catch
 			{
