@@ -149,8 +149,7 @@ namespace Galsabex.Payments.VTS.R100.VTSLinkRenderer11
 					t = (Type)responseTypes_[node.FirstChild.Name];
 				}
 				// The root node is passed, not its child, so FromXml finds requestID on the root.
-				VTSLinkMessage linkMessage = CreateDynamicMessage(t, node);
-				return linkMessage;
+				return CreateDynamicMessage(t, node);
 			}
 			catch(Exception ex)
 			{
@@ -164,10 +163,10 @@ namespace Galsabex.Payments.VTS.R100.VTSLinkRenderer11
 		/// Every mapped type needs a public parameterless constructor, because GetConstructor with
 		/// an empty type array finds only public ones.
 		/// </summary>
-		private static VTSLinkMessage CreateDynamicMessage(Type requestType, XmlNode node)
+		private static VTSLinkMessage CreateDynamicMessage(Type messageType, XmlNode node)
 		{
 			Type[] types = new Type[0];
-			ConstructorInfo constructor = requestType.GetConstructor(types);
+			ConstructorInfo constructor = messageType.GetConstructor(types);
 			VTSLinkMessage msg = constructor.Invoke(null) as VTSLinkMessage;
 			msg.FromXml(node);
 			return msg;

@@ -75,10 +75,10 @@ namespace Galsabex.Payments.VTS.R100.VTSLinkRenderer11 {
 				// Each button appends to the existing list, so calling FromXml twice on one
 				// instance doubles the buttons.
 				if (buttonsInfo.ChildNodes.Count > 0)
-					foreach (XmlNode node1 in buttonsInfo.ChildNodes)
+					foreach (XmlNode buttonNode in buttonsInfo.ChildNodes)
 					{
-						string label = node1["label"].InnerText;
-						string code = node1["code"].InnerText;
+						string label = buttonNode["label"].InnerText;
+						string code = buttonNode["code"].InnerText;
 						this.buttonInfo_.Add(new ButtonInfo(label, code));
 					}
 
@@ -86,8 +86,7 @@ namespace Galsabex.Payments.VTS.R100.VTSLinkRenderer11 {
 				// enum default on a new instance.
 				if (child["icon"] != null)
 				{
-					IconType icon = (IconType)VTSEnum.Parse(typeof(IconType), child["icon"].InnerText);
-					this.icon_ = icon;
+					this.icon_ = (IconType)VTSEnum.Parse(typeof(IconType), child["icon"].InnerText);
 				}
 				if (child["show-activity-indicator"] != null)
 					this.activityIndicator_ = bool.Parse(child["show-activity-indicator"].InnerText);
