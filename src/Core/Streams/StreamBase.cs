@@ -100,16 +100,16 @@ namespace Galsabex.Payments.Core.Streams
 			}
 
 			ByteArray buffer = new ByteArray(count, 0);
-			int num = this.Read(buffer, 0, count, timeout);
+			int bytesRead = this.Read(buffer, 0, count, timeout);
 
 			// The buffer is returned as is only when it was filled completely; a short read
 			// returns a trimmed copy of the bytes actually read.
-			if(num == buffer.Count) 
+			if(bytesRead == buffer.Count) 
 			{
 				return buffer;
 			}
 			
-            return buffer.SubArray(0, num);
+            return buffer.SubArray(0, bytesRead);
 		}
         
 		/// <summary>
