@@ -442,10 +442,8 @@ namespace Galsabex.Payments.Core.Streams
                     throw new ObjectDisposedException(GetType().Name);
             }
 
-            var converted = new ByteArray(buffer, false);
-
             // Attempt to read the initial count bytes of the packet. Throw exception if timeout occurs.
-            return stream_.Read(converted, offset, 1, count, readTimeout_);
+            return stream_.Read(new ByteArray(buffer, false), offset, 1, count, readTimeout_);
         }
 
         /// <summary>
