@@ -45,7 +45,7 @@ namespace Galsabex.Payments.Core.Streams
 		public bool Authenticate(SecureStream validatingStream, object peerContext)
 		{
 			bool result = false;
-			SslPolicyErrors errors = (SslPolicyErrors)((object[])peerContext)[3];
+			SslPolicyErrors errors = (SslPolicyErrors)((object[])peerContext)[(int)SslPeerContext.Errors];
 
 			if (errors == SslPolicyErrors.None)
 			{

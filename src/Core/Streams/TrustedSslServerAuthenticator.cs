@@ -38,9 +38,9 @@ namespace Galsabex.Payments.Core.Streams
         public bool Authenticate(SecureStream validatingStream, object peerContext)
         {
             object[] context = (object[])peerContext;
-            using (X509Certificate2 cert2 = new X509Certificate2((X509Certificate)context[1]))
+            using (X509Certificate2 cert2 = new X509Certificate2((X509Certificate)context[(int)SslPeerContext.Certificate]))
             {
-                SslPolicyErrors errors = (SslPolicyErrors)context[3];
+                SslPolicyErrors errors = (SslPolicyErrors)context[(int)SslPeerContext.Errors];
 
                 return errors == SslPolicyErrors.None &&
                     DateTime.Now >= cert2.NotBefore &&
