@@ -434,9 +434,7 @@ namespace Galsabex.Payments.Core.Messaging.VMP
 			}
 
 			//...Send the request.  
-			ByteArray result = SendRequest(0, format, request, timeout);
-
-			return result;
+			return SendRequest(0, format, request, timeout);
 		}
 
 		/// <summary>
@@ -578,7 +576,7 @@ namespace Galsabex.Payments.Core.Messaging.VMP
 			try
 			{
 				// Success only if the whole header was written.
-				return ((int)stream_.Write(buffer, writeTimeout_) == VMPHeader.Size);
+				return (stream_.Write(buffer, writeTimeout_) == VMPHeader.Size);
 			}
 			catch
 			{
@@ -886,14 +884,14 @@ namespace Galsabex.Payments.Core.Messaging.VMP
 		{
 			// Fields are cleared before disposing, so a dispose failure still leaves the client
 			// ready to reconnect.
-			StreamStack tmp = stream_;
+			StreamStack stream = stream_;
 			stream_ = null;
 			socket_ = null;
 			try
 			{
-				if (tmp != null)
+				if (stream != null)
 				{
-					tmp.Dispose();
+					stream.Dispose();
 				}
 			}
 			catch (Exception e)
