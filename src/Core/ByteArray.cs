@@ -207,10 +207,10 @@ namespace Galsabex.Payments.Core
             byte[] otherBytes= (o as byte[]);
             if ( otherBytes == null )
             {
-                ByteArray otherCsbyteArray= (o as ByteArray);
-                if ( otherCsbyteArray != null )
+                ByteArray otherByteArray= (o as ByteArray);
+                if ( otherByteArray != null )
                 {
-                    otherBytes= otherCsbyteArray.bytes_;
+                    otherBytes= otherByteArray.bytes_;
                 }
             }
 
