@@ -116,17 +116,17 @@ namespace Galsabex.Payments.Core
 		{
 			get 
 			{
-				int num = 0;
+				int total = 0;
 				lock(DisposableObject.counts_) 
 				{
 					foreach(Type current in DisposableObject.counts_.Keys) 
 					{
 						// Each per-type long is cast to int before summing, so very large counts
 						// would be truncated.
-						num += (int)DisposableObject.counts_[current];
+						total += (int)DisposableObject.counts_[current];
 					}
 				}
-				return num;
+				return total;
 			}
 		}
 		
@@ -188,9 +188,9 @@ namespace Galsabex.Payments.Core
 				}
 				
 				// A subclass that calls this and then is disposed decrements its count twice.
-				int num = (int)DisposableObject.counts_[type];
+				int count = (int)DisposableObject.counts_[type];
 
-				DisposableObject.counts_[type] = num - 1;
+				DisposableObject.counts_[type] = count - 1;
 			}
 		}
 	
