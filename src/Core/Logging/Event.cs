@@ -156,7 +156,7 @@ namespace Galsabex.Payments.Core.Logging
 			int index = 9;
 			EventType eventType = (EventType)EventEncoder.GetInt(source, ref index);
 			EventLevel eventLevel = (EventLevel)EventEncoder.GetInt(source, ref index);
-			string source2 = EventEncoder.GetString(source, ref index);
+			string sourceName = EventEncoder.GetString(source, ref index);
 			string eventObject = EventEncoder.GetString(source, ref index);
 
             // thread id, process id and host name of the sender are kept
@@ -168,7 +168,7 @@ namespace Galsabex.Payments.Core.Logging
 				timeStamp,
 				eventType,
 				eventLevel,
-				source2,
+				sourceName,
 				eventObject
 				);
 			result.threadId_ = threadId;

@@ -115,13 +115,13 @@ namespace Galsabex.Payments.Core.Logging
 			int index = 9;
 			EventType eventType = (EventType)EventEncoder.GetInt(source, ref index);
 			EventLevel eventLevel = (EventLevel)EventEncoder.GetInt(source, ref index);
-			string source2 = EventEncoder.GetString(source, ref index);
+			string sourceName = EventEncoder.GetString(source, ref index);
 			string eventObject = EventEncoder.GetString(source, ref index);
 			SimpleEvent result = new SimpleEvent(
 				timeStamp,
 				eventType,
 				eventLevel,
-				source2,
+				sourceName,
 				eventObject
 				);
 			return result;
