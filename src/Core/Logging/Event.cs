@@ -17,8 +17,7 @@ namespace Galsabex.Payments.Core.Logging
 		/// </summary>
 		static Event()
 		{
-			Process process = Process.GetCurrentProcess();
-			localProcessId_ = process.Id;
+			localProcessId_ = Process.GetCurrentProcess().Id;
 
 			localMachine_ = Dns.GetHostName();
 		}
