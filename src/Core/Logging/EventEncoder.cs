@@ -36,9 +36,9 @@ namespace Galsabex.Payments.Core.Logging
 		public static void AppendString(ByteArray array, string value)
 		{
 			// UTF-8 on both sides, so text beyond ASCII is kept; ASCII text gives the same bytes.
-			byte[] tempArray = Encoding.UTF8.GetBytes(value);
-			array.Append(ArrayUtils.IntToHex(tempArray.Length));
-			array.Append(tempArray);
+			byte[] valueBytes = Encoding.UTF8.GetBytes(value);
+			array.Append(ArrayUtils.IntToHex(valueBytes.Length));
+			array.Append(valueBytes);
 		}
 
 		public static int GetInt(ByteArray array, ref int index)
