@@ -20,7 +20,7 @@ namespace Galsabex.Payments.Core.Logging
 
 			if (body.Count > 0)
 			{
-				switch (body[(int)EventEncoder.TypeID.Simple])
+				switch (body[0])
 				{
 					case (byte)EventEncoder.TypeID.Simple:
 						result = SimpleEvent.FromBytes(body);
