@@ -58,7 +58,7 @@ namespace Galsabex.Payments.Core.Logging
 			configData.Load(configFile);
 
 			// find socket appender config element
-			XmlNode root = (XmlNode)configData;
+			XmlNode root = configData;
 			XmlNode sac = null;
 			// Root here is the XmlDocument node, whose name is "#document", so in practice only
 			// its direct element children are searched.
