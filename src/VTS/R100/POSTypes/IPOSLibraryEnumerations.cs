@@ -28,12 +28,3 @@ namespace Galsabex.Payments.VTS.R100.POSTypes
         AlignCenter, AlignLeft, AlignRight
     }
 }
-
-namespace Galsabex.Payments.VTS.R100.VTSLinkRenderer11
-{
-    public enum ResultCode
-    {
-        OK,
-        FAILED
-    }
-}
