@@ -710,10 +710,16 @@ namespace Galsabex.Payments.VTS.R100.Client.POSLibCommon.Internal
 				// default.
 				case "VTSLinkStartSessionResponse" :
 				{
-					try{VTSLinkStartSessionResponse startResponse = (VTSLinkStartSessionResponse)response;
+					try
+					{
+						VTSLinkStartSessionResponse startResponse = (VTSLinkStartSessionResponse)response;
 						if (startResponse.Result == ResultCode.OK)
-							result.RequestResult = RequestResult.OK;}
-					catch{logger_.LogError("Failed to read StartSession Response");}
+							result.RequestResult = RequestResult.OK;
+					}
+					catch
+					{
+						logger_.LogError("Failed to read StartSession Response");
+					}
 					break;
 				}
 				case "VTSLinkExecuteFunctionResponse" :
