@@ -160,8 +160,8 @@ namespace Galsabex.Payments.Core.Serial
                 {
                     uint le = GetLastError();
 
-                    // 13 is ERROR_INVALID_DATA. SetCommState returns it when it rejects the speed
-                    // or framing combination.
+                    // SetCommState returns ERROR_INVALID_DATA when it rejects the speed or framing
+                    // combination.
                     if (le == ERROR_INVALID_DATA)
                     {
                         throw new SerialException("Comm port settings are invalid");
